@@ -1,0 +1,159 @@
+using System;
+using System.Windows;
+using System.Windows.Media.Animation;
+
+using System.Windows.Controls;
+using System.Collections.ObjectModel;
+using ObnenexSettingsControlLib;
+using System.Threading;
+using System.Windows.Threading;
+
+
+namespace ZaldeNix
+{
+    [TemplatePart(Name = "PART_ObnenexSettings3DSpkPosComboBox", Type = typeof(ComboBox))]
+    public partial class ObnenexSettings3DSpkPosComboBox : SettingsUserControl
+    {
+        public ObnenexSettings3DSpkPosComboBox()
+             : base()
+        {
+            InitializeComponent();
+
+            ns3DSpkPosList = new NS3DSpkPosList();
+            ns3DSpkPosList.Add(new NS3DSpkPos("Balanced", 30, -30, 0, 0, 150, -150, 90, -90));
+            ns3DSpkPosList.Add(new NS3DSpkPos("Front-Panned", 30, -30, 0, 0, 110, -110, 60, -60));
+            ns3DSpkPosList.Add(new NS3DSpkPos("Rear-Panned", 30, -30, 0, 0, 160, -160, 110, -110));
+            
+            NSettingList = new ObnenexSettingEntryList { new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_FrontLeftAngle),
+														 new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_FrontRightAngle),
+                                                         new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_SLAngle),
+                                                         new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_SRAngle),
+                                                         new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_FCAngle), 
+                                                         new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_SubAngle), 										                                                      
+														 new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_RLAngle),
+                                                         new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_RRAngle)
+														}; 
+        }
+
+        NS3DSpkPosList ns3DSpkPosList;
+
+        private Timer _delayedNotifyTimer;
+
+        private void ObnenexSettingsBaseControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                PART_ObnenexSettings3DSpkPosComboBox.ItemsSource = ns3DSpkPosList;
+                PART_ObnenexSettings3DSpkPosComboBox.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(PART_ObnenexSettings3DSpkPosComboBox_SelectionChanged);
+                UpdateComboBox();
+            }
+            catch (System.Runtime.InteropServices.COMException comErr)
+            {
+                System.Console.Out.WriteLine("Error ! Not supported settings: " + comErr.Message);
+            }
+        }
+
+        public event EventHandler SelectionChanged;
+
+        void PART_ObnenexSettings3DSpkPosComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            UpdateNS3DSpkPos();
+            if (SelectionChanged != null)
+            {
+                SelectionChanged(this, e);
+            }
+        }
+
+        private void ObnenexSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            lock (this)
+            {
+            if (_delayedNotifyTimer != null)
+            {
+                _delayedNotifyTimer.Change(0, Timeout.Infinite);
+                _delayedNotifyTimer.Dispose();
+                _delayedNotifyTimer = null;
+            }
+            }
+        }
+
+        private void UpdateNS3DSpkPos()
+        {
+            if( SettingsHandler.IsMuted)
+            {
+                return;
+            }
+            NS3DSpkPos selItem = (NS3DSpkPos)PART_ObnenexSettings3DSpkPosComboBox.SelectedItem;
+            if (selItem == null)
+            {
+                return;
+            }
+            selItem.SetSettings(SettingsHandler);
+        }
+
+        private void UpdateComboBox()
+        {
+            if (ns3DSpkPosList == null)
+            {
+                return;
+            }
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                    SettingsHandler.IsMuted = true;
+                    bool allMatch = true;
+                    foreach (NS3DSpkPos ns3DSpkPos in ns3DSpkPosList)
+                    {
+                        if( ns3DSpkPos.IsNS3DSpkPosSelected(SettingsHandler))
+                        {
+                            PART_ObnenexSettings3DSpkPosComboBox.SelectedItem = ns3DSpkPos;
+                            allMatch = false;
+                        }
+                    }
+                    if( allMatch)
+                    {
+                        PART_ObnenexSettings3DSpkPosComboBox.SelectedItem = null;
+                    }
+                    SettingsHandler.IsMuted = false;
+                }));
+        }
+
+        public void DelayedNotify(Object nullObject)
+        {
+            UpdateComboBox();
+        }
+
+        public override void Notify(EObnenexSetting eSetting)
+        {
+            lock (this)
+            {
+                if (_delayedNotifyTimer == null)
+                {
+                    _delayedNotifyTimer = new System.Threading.Timer(new System.Threading.TimerCallback(DelayedNotify), null, 200, Timeout.Infinite);
+                }
+                else
+                {
+                    _delayedNotifyTimer.Change(200, Timeout.Infinite);
+                }
+            }
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+
+            ComboBox comboBox = this.GetTemplateChild("PART_ObnenexSettings3DSpkPosComboBox") as ComboBox;
+            if (comboBox != null)
+                PART_ObnenexSettings3DSpkPosComboBox = comboBox;
+
+            comboBox = null;
+        }
+    }
+
+    public class NS3DSpkPosList : ObservableCollection<NS3DSpkPos>
+    {
+        public NS3DSpkPosList()
+            : base()
+        {
+        }
+    }
+}

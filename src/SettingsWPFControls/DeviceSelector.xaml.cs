@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+
+using ZaldeNix;
+using ObnenexSettingsControlLib;
+using ObnenexSettingsControlExpertLib;
+
+namespace ZaldeNix
+{
+    /// <summary>
+    /// Interaction logic for DeviceSelector.xaml
+    /// </summary>
+    [TemplatePart(Name = "PART_NSDeviceComboBox", Type = typeof(ComboBox))]
+    public partial class DeviceSelector : UserControl
+    {
+        private List<NSDevice> _devices = null;
+        private NSDevice _currentNSDevice = null;
+
+        public static readonly DependencyProperty FormfactorProperty =
+            DependencyProperty.Register("FormFactor", typeof(ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride), typeof(DeviceSelector), new PropertyMetadata(ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride.eFormFactorOverride_Unknown, DeviceSelector.OnFormFactorChanged));
+
+        private static void OnFormFactorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            DeviceSelector deviceSelector = (DeviceSelector)d;
+
+            deviceSelector.UpdateDeviceList();
+        }
+
+        public ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride FormFactor
+        {
+            get { return (ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride)GetValue(FormfactorProperty); }
+            set { SetValue(FormfactorProperty, value); }
+        }
+
+        public static readonly DependencyProperty NSDeviceIdProperty =
+            DependencyProperty.Register("NSDeviceId", typeof(Guid), typeof(DeviceSelector), new PropertyMetadata(Guid.Empty));
+        public Guid NSDeviceId
+        {
+            get { return (Guid)GetValue(NSDeviceIdProperty); }
+            protected set { SetValue(NSDeviceIdProperty, value); }
+        }
+
+        public event SelectionChangedEventHandler SelectionChanged;
+        public DeviceSelector()
+        {
+            this.InitializeComponent();
+        }
+        public Guid DeviceId
+        {
+            get
+            {
+                return _currentNSDevice.ID;
+            }
+        }
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            UpdateDeviceList();
+            PART_NSDeviceComboBox.SelectionChanged += PART_NSDeviceComboBox_SelectionChanged;
+        }
+
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            PART_NSDeviceComboBox.SelectionChanged -= PART_NSDeviceComboBox_SelectionChanged;
+        }
+
+        private void PART_NSDeviceComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            NSDevice currentNSDevice = (NSDevice)PART_NSDeviceComboBox.SelectedItem;
+            if (!currentNSDevice.Equals(_currentNSDevice))
+            {
+                _currentNSDevice = currentNSDevice;
+            }
+            NSDeviceId = _currentNSDevice.ID;
+            if (SelectionChanged != null)
+            {
+                SelectionChanged.Invoke(sender, e);
+            }
+        }
+
+        public override void OnApplyTemplate()
+        {
+            ComboBox comboBox;
+            
+            base.OnApplyTemplate();
+            comboBox = this.GetTemplateChild("PART_NSDeviceComboBox") as ComboBox;
+            if (comboBox != null)
+            {
+                this.PART_NSDeviceComboBox = comboBox;
+            }
+            comboBox = null;
+        }
+
+        private void UpdateDeviceList()
+        {
+            int nCount;
+            int nIndex;
+            ObnenexSettingsControlExpertLib.INSDevice nSDevice = null;
+            ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride formFactor = default(ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride);
+            if (_devices != null)
+            {
+                _devices.Clear();
+            }
+            _devices = new List<NSDevice>();
+            ((INSControlExpert)ObnenexSettingsControlExpert.s_ObnenexSettings).GetDeviceCount(out nCount);
+            for (nIndex = 0; nIndex < nCount; nIndex++)
+            {
+                ((INSControlExpert)ObnenexSettingsControlExpert.s_ObnenexSettings).GetDevice(nIndex, ref nSDevice);
+                if (this.FormFactor == ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride.eFormFactorOverride_Unknown)
+                {
+                    this._devices.Add(new NSDevice(nSDevice));
+                }
+                else
+                {
+                    nSDevice.GetFormFactor(ref formFactor);
+                    if (formFactor == this.FormFactor)
+                    {
+                        this._devices.Add(new NSDevice(nSDevice));
+                    }
+                }
+            }
+            PART_NSDeviceComboBox.ItemsSource = (IEnumerable<NSDevice>)this._devices;
+            foreach (NSDevice nSDevice2 in this._devices)
+            {
+                if (nSDevice2.Equals(this._currentNSDevice))
+                {
+                    PART_NSDeviceComboBox.SelectedItem = nSDevice2;
+                }
+            }
+            if (PART_NSDeviceComboBox.SelectedItem == null)
+            {
+                PART_NSDeviceComboBox.SelectedIndex = 0;
+            }
+            if (this._currentNSDevice != null)
+            {
+                this.NSDeviceId = this._currentNSDevice.ID;
+            }
+        }
+    }
+}

@@ -1,0 +1,256 @@
+using ObnenexSettingsControlLib;
+using ZaldeNix.ProfileControls;
+using System;
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace ZaldeNix;
+
+/// <summary>
+/// Logique d'interaction pour ProfileListBox.xaml
+/// </summary>
+[TemplatePart(Name = "PART_ListBox", Type = typeof(ListBox))]
+public partial class ProfileListBox : UserControl, INSNotificationClient
+{
+    public static readonly DependencyProperty ApplicationProperty
+        = DependencyProperty.Register
+        (
+            nameof(Application),
+            typeof(INSApplication),
+            typeof(ProfileRadioButton),
+            new(OnApplicationChanged)
+        );
+
+    // Using a DependencyProperty as the backing store for ProfileName.  This enables animation, styling, binding, etc...
+    public static readonly DependencyProperty ProfileNameProperty =
+        DependencyProperty.Register("ProfileName", typeof(string), typeof(ProfileRadioButton), new System.Windows.PropertyMetadata(new System.Windows.PropertyChangedCallback(OnProfileNameChanged)));
+
+    // Using a DependencyProperty as the backing store for CurrentProfileId.  This enables animation, styling, binding, etc...
+    public static readonly DependencyProperty CurrentProfileIdProperty =
+        DependencyProperty.Register("CurrentProfileId", typeof(System.Guid), typeof(ProfileRadioButton));
+
+    private ObservableCollection<NSProfile> _profiles = new();
+    private NSProfile? _profile;
+
+    public INSApplication Application
+    {
+        get => (INSApplication)GetValue(ApplicationProperty);
+        set => SetValue(ApplicationProperty, value);
+    }
+
+
+    public System.Guid CurrentProfileId
+    {
+        get => (System.Guid)GetValue(CurrentProfileIdProperty);
+        set => SetValue(CurrentProfileIdProperty, value);
+    }
+    public string ProfileName
+    {
+        get => (string?)GetValue(ProfileNameProperty);
+        set => SetValue(ProfileNameProperty, value);
+    }
+
+    public Guid ProfileId => _profile!.ID;
+
+    public ProfileListBox()
+    {
+        InitializeComponent();
+        PART_ListBox!.ItemsSource = _profiles;
+    }
+
+
+    private void UserControl_Loaded(object sender, RoutedEventArgs e)
+    {
+        _ = ObnenexSettingsControl.s_ObnenexSettings.OpenDefaultApplication(out INSApplication? appliction);
+        Application = appliction;
+        INSNotificationClient client = this;
+        _ = ObnenexSettingsControl.s_ObnenexSettings.RegisterNotificationClient(ref client);
+
+        LoadProfiles();
+        UpdateSelectedProfile();
+    }
+
+    private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+    {
+        INSNotificationClient client = this;
+        _ = ObnenexSettingsControl.s_ObnenexSettings.UnregisterNotificationClient(ref client);
+    }
+
+    private void LoadProfiles()
+    {
+        if (Application is not null)
+        {
+            _profiles.Clear();
+
+            int count = 0;
+            _ = ObnenexSettingsControl.s_ObnenexSettings.GetProfileCount(ref count);
+
+            for (int i = 0; i < count; i++)
+            {
+                INSProfile? insProfile = null;
+                _ = ObnenexSettingsControl.s_ObnenexSettings.GetProfile(i, ref insProfile);
+                _profiles.Add(new NSProfile(insProfile!));
+            }
+        }
+    }
+
+    private void UpdateSelectedProfile()
+    {
+    }
+
+    public override void OnApplyTemplate()
+    {
+        base.OnApplyTemplate();
+
+        if (GetTemplateChild("PART_ListBox") is ListBox listBox)
+            PART_ListBox = listBox;
+    }
+
+
+    private static void OnApplicationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    {
+        ProfileListBox control = (ProfileListBox)d;
+    }
+
+    private static void OnProfileNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    {
+        ProfileListBox control = (ProfileListBox)d;
+    }
+
+    private void PART_ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        ListBox list = (ListBox)sender;
+        IList profileCollection = e.AddedItems;
+
+        for (int i = 0; i < profileCollection.Count; i++)
+        {
+            NSProfile newProfile = (NSProfile)profileCollection[i];
+            if (_profile != newProfile)
+            {
+                _profile = newProfile;
+                SetProfileOnApplication();
+            }
+        }
+    }
+
+    private void SetProfileOnApplication()
+    {
+        if (_profile is not null && Application is not null)
+        {
+            Application.SetProfile(_profile.INSProfile);
+        }
+    }
+
+    public void ApplicationChanged(Guid appId)
+    {
+        Console.WriteLine("ProfileSelector ApplicationChanged");
+        Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, () => {
+            LoadProfiles();
+            UpdateSelectedProfile();
+        });
+
+    }
+
+    public void ProfileAdded(Guid profileId)
+    {
+        int count = 0;
+        _ = ObnenexSettingsControl.s_ObnenexSettings!.GetProfileCount(ref count);
+        Guid idProfile = new();
+        for (int i = 0; i < count; i++)
+        {
+            INSProfile profile = null;
+            _ = ObnenexSettingsControl.s_ObnenexSettings.GetProfile(i, ref profile);
+            profile.GetId(ref idProfile);
+            if (profileId == idProfile)
+            {
+                _profile = new NSProfile(profile);
+
+                Console.WriteLine("ProfileSelector ApplicationChanged");
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, () => {
+                    PART_ListBox.SelectedItem = _profile;
+                });
+            }
+        }
+    }
+
+    public void ProfileRemoved(Guid profileId)
+    {
+        Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, () => {
+            LoadProfiles();
+            UpdateSelectedProfile();
+        });
+    }
+
+    public void GlobalSettingChanged(EObnenexSetting value)
+    {
+    }
+
+    public void GlobalStreamListChanged()
+    {
+    }
+
+    public void ApplicationAdded(Guid appId)
+    {
+    }
+
+    public void ApplicationRemoved(Guid appId)
+    {
+    }
+
+    public void ApplicationSettingChanged(Guid appId, EObnenexSetting value)
+    {
+    }
+
+    public void ApplicationStreamListChanged(Guid profileId)
+    {
+    }
+
+    public void ProfileChanged(Guid profileId)
+    {
+    }
+
+    public void ProfileSettingChanged(Guid profileId, EObnenexSetting value)
+    {
+    }
+
+    private void PART_ListBox_AddClick(object sender, RoutedEventArgs e)
+    {
+        if (_profile is not null)
+        {
+            INSProfile? refProfile = null;
+            ObnenexSettingsControl.s_ObnenexSettings!.DuplicateProfile(_profile.ID, ref refProfile);
+        }
+
+        LoadProfiles();
+        UpdateSelectedProfile();
+    }
+
+    private void PART_ListBox_DelClick(object sender, RoutedEventArgs e)
+    {
+        if (_profile is not null)
+        {
+            _ = ObnenexSettingsControl.s_ObnenexSettings!.RemoveProfile(_profile.INSProfile);
+            _profile = null;
+
+            LoadProfiles();
+            UpdateSelectedProfile();
+            SetProfileOnApplication();
+        }
+    }
+
+    private void PART_ListBox_ResetClick(object sender, RoutedEventArgs e)
+    {
+        if (_profile is not null)
+        {
+            bool canBeReset = false;
+            _profile.INSProfile.CanBeReset(ref canBeReset);
+            if (canBeReset)
+            {
+                _ = _profile.INSProfile.Reset();
+            }
+        }
+    }
+}
