@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 using ZaldeNix.ProfileControls;
 
 
@@ -50,7 +50,7 @@ namespace ZaldeNix
             {
                 try
                 {
-                    ObnenexSettingsControl.s_ObnenexSettings.OpenApplication(appName, ref profileControl._application);
+                    NahimicSettingsControl.s_NahimicSettings.OpenApplication(appName, ref profileControl._application);
                 }
                 catch
                 {
@@ -121,7 +121,7 @@ namespace ZaldeNix
         private void ProfileComboBox_Loaded(object sender, RoutedEventArgs e)
         {
             INSNotificationClient client = this;
-            ObnenexSettingsControl.s_ObnenexSettings.RegisterNotificationClient(ref client);
+            NahimicSettingsControl.s_NahimicSettings.RegisterNotificationClient(ref client);
             LoadApplication();
             LoadProfiles();
         }
@@ -129,7 +129,7 @@ namespace ZaldeNix
         private void ProfileComboBox_Unloaded(object sender, RoutedEventArgs e)
         {
             INSNotificationClient client = this;
-            ObnenexSettingsControl.s_ObnenexSettings.UnregisterNotificationClient(ref client);
+            NahimicSettingsControl.s_NahimicSettings.UnregisterNotificationClient(ref client);
         }
 
         private void ProfileComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -143,7 +143,7 @@ namespace ZaldeNix
                 {
                     INSProfile nSProfile = null;
 
-                    ObnenexSettingsControl.s_ObnenexSettings.OpenProfile(this._profile.ID, out nSProfile);
+                    NahimicSettingsControl.s_NahimicSettings.OpenProfile(this._profile.ID, out nSProfile);
                     this._application.SetProfile(nSProfile);
                 }
             }
@@ -158,13 +158,13 @@ namespace ZaldeNix
 
             this._application.GetExeName(ref customProfileName);
             int nCount = 0;
-            ObnenexSettingsControl.s_ObnenexSettings.GetProfileCount(ref nCount);
+            NahimicSettingsControl.s_NahimicSettings.GetProfileCount(ref nCount);
             bool customExists = false;
             for (int i = 0; i < nCount; ++i)
             {
                 INSProfile nSProfile = null;
 
-                ObnenexSettingsControl.s_ObnenexSettings.GetProfile(i, ref nSProfile);
+                NahimicSettingsControl.s_NahimicSettings.GetProfile(i, ref nSProfile);
                 string profileName = null;
                 nSProfile.GetName(out profileName);
                 bool canbeDeleted = false;
@@ -190,7 +190,7 @@ namespace ZaldeNix
                 {
                     INSProfile nSProfile = null;
 
-                    ObnenexSettingsControl.s_ObnenexSettings.AddProfile(customProfileName, ref nSProfile);
+                    NahimicSettingsControl.s_NahimicSettings.AddProfile(customProfileName, ref nSProfile);
                     defaultProfile = new NSProfile(nSProfile);
                 }
                 defaultProfile.IsCustom = true;
@@ -244,11 +244,11 @@ namespace ZaldeNix
             {
                 INSApplication nSApplication;
 
-                ObnenexSettingsControl.s_ObnenexSettings.OpenDefaultApplication(out nSApplication);
+                NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out nSApplication);
                 _application = nSApplication;
             }
             INSNotificationClient client = this;
-            ObnenexSettingsControl.s_ObnenexSettings.RegisterNotificationClient(ref client);
+            NahimicSettingsControl.s_NahimicSettings.RegisterNotificationClient(ref client);
         }
 
         private void SetProfileOnApplication()
@@ -292,7 +292,7 @@ namespace ZaldeNix
             }));
         }
 
-        public void GlobalSettingChanged(EObnenexSetting value)
+        public void GlobalSettingChanged(ENahimicSetting value)
         {
         }
 
@@ -308,7 +308,7 @@ namespace ZaldeNix
         {
         }
 
-        public void ApplicationSettingChanged(Guid appId, EObnenexSetting value)
+        public void ApplicationSettingChanged(Guid appId, ENahimicSetting value)
         {
         }
 
@@ -320,7 +320,7 @@ namespace ZaldeNix
         {
         }
 
-        public void ProfileSettingChanged(Guid profileId, EObnenexSetting value)
+        public void ProfileSettingChanged(Guid profileId, ENahimicSetting value)
         {
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {

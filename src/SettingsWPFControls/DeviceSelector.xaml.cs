@@ -5,8 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 
 using ZaldeNix;
-using ObnenexSettingsControlLib;
-using ObnenexSettingsControlExpertLib;
+using NahimicSettingsControlLib;
+using NahimicSettingsControlExpertLib;
 
 namespace ZaldeNix
 {
@@ -20,7 +20,7 @@ namespace ZaldeNix
         private NSDevice _currentNSDevice = null;
 
         public static readonly DependencyProperty FormfactorProperty =
-            DependencyProperty.Register("FormFactor", typeof(ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride), typeof(DeviceSelector), new PropertyMetadata(ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride.eFormFactorOverride_Unknown, DeviceSelector.OnFormFactorChanged));
+            DependencyProperty.Register("FormFactor", typeof(NahimicSettingsControlExpertLib.EObnenexFormFactorOverride), typeof(DeviceSelector), new PropertyMetadata(NahimicSettingsControlExpertLib.EObnenexFormFactorOverride.eFormFactorOverride_Unknown, DeviceSelector.OnFormFactorChanged));
 
         private static void OnFormFactorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -29,9 +29,9 @@ namespace ZaldeNix
             deviceSelector.UpdateDeviceList();
         }
 
-        public ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride FormFactor
+        public NahimicSettingsControlExpertLib.EObnenexFormFactorOverride FormFactor
         {
-            get { return (ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride)GetValue(FormfactorProperty); }
+            get { return (NahimicSettingsControlExpertLib.EObnenexFormFactorOverride)GetValue(FormfactorProperty); }
             set { SetValue(FormfactorProperty, value); }
         }
 
@@ -97,24 +97,24 @@ namespace ZaldeNix
         {
             int nCount;
             int nIndex;
-            ObnenexSettingsControlExpertLib.INSDevice nSDevice = null;
-            ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride formFactor = default(ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride);
+            NahimicSettingsControlExpertLib.INSDevice nSDevice = null;
+            NahimicSettingsControlExpertLib.EObnenexFormFactorOverride formFactor = default(NahimicSettingsControlExpertLib.EObnenexFormFactorOverride);
             if (_devices != null)
             {
                 _devices.Clear();
             }
             _devices = new List<NSDevice>();
-            ((INSControlExpert)ObnenexSettingsControlExpert.s_ObnenexSettings).GetDeviceCount(out nCount);
+            ((INSControlExpert)NahimicSettingsControlExpert.s_NahimicSettings).GetDeviceCount(out nCount);
             for (nIndex = 0; nIndex < nCount; nIndex++)
             {
-                ((INSControlExpert)ObnenexSettingsControlExpert.s_ObnenexSettings).GetDevice(nIndex, ref nSDevice);
-                if (this.FormFactor == ObnenexSettingsControlExpertLib.EObnenexFormFactorOverride.eFormFactorOverride_Unknown)
+                ((INSControlExpert)NahimicSettingsControlExpert.s_NahimicSettings).GetDevice(nIndex, ref nSDevice);
+                if (this.FormFactor == NahimicSettingsControlExpertLib.EObnenexFormFactorOverride.eFormFactorOverride_Unknown)
                 {
                     this._devices.Add(new NSDevice(nSDevice));
                 }
                 else
                 {
-                    nSDevice.GetFormFactor(ref formFactor);
+                    nSDevice.GetFormFactor(out formFactor);
                     if (formFactor == this.FormFactor)
                     {
                         this._devices.Add(new NSDevice(nSDevice));

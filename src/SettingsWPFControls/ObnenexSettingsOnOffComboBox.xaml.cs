@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Controls;
 using System.Windows;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 
 namespace ZaldeNix
 {
@@ -79,7 +79,7 @@ namespace ZaldeNix
             }
         }
 
-        public override void Notify(EObnenexSetting eSetting)
+        public override void Notify(ENahimicSetting eSetting)
         {
             if (!IsSettingValid)   return;
             UpdateComboBox();
@@ -90,9 +90,9 @@ namespace ZaldeNix
             get
             {
                 if (this.SettingsHandler.NSSetting == null)  return false;
-                EObnenexSettingType type;
-                this.SettingsHandler.NSSetting.GetType(out type);
-                if (type != EObnenexSettingType.NS_SETTING_TYPE_BOOL) return false;
+                ENahimicSettingType type = default(ENahimicSettingType);
+                this.SettingsHandler.NSSetting.GetType(ref type);
+                if (type != ENahimicSettingType.NTYPE_BOOL) return false;
                 return true;
             }
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 
 namespace ZaldeNix
 {
@@ -15,14 +15,14 @@ namespace ZaldeNix
             InitializeComponent();
         }
 
-        private static List<EObnenexSettingDevice> _NSTargetList = Enum.GetValues(typeof(EObnenexSettingDevice)).Cast<EObnenexSettingDevice>().ToList();
+        private static List<ENahimicSettingDevice> _NSTargetList = Enum.GetValues(typeof(ENahimicSettingDevice)).Cast<ENahimicSettingDevice>().ToList();
 
-        public static readonly DependencyProperty NSTargetProperty = DependencyProperty.Register("NSTarget", typeof(EObnenexSettingDevice), typeof(TargetSelector), new PropertyMetadata(EObnenexSettingDevice.NS_SETTING_DEVICE_GLOBAL));
-        public EObnenexSettingDevice NSTarget
+        public static readonly DependencyProperty NSTargetProperty = DependencyProperty.Register("NSTarget", typeof(ENahimicSettingDevice), typeof(TargetSelector), new PropertyMetadata(ENahimicSettingDevice.NahimicDeviceNone));
+        public ENahimicSettingDevice NSTarget
         {
             get
             {
-                return (EObnenexSettingDevice)GetValue(NSTargetProperty);
+                return (ENahimicSettingDevice)GetValue(NSTargetProperty);
             }
             set
             {
@@ -48,7 +48,7 @@ namespace ZaldeNix
         private void PART_NSTargetComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (PART_NSTargetComboBox.SelectedItem != null)
-                NSTarget = (EObnenexSettingDevice)PART_NSTargetComboBox.SelectedItem;
+                NSTarget = (ENahimicSettingDevice)PART_NSTargetComboBox.SelectedItem;
             if (SelectionChanged != null)
             {
                 SelectionChanged(sender, e);

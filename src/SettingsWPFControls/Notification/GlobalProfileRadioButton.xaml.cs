@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 using ZaldeNix.ProfileControls;
 namespace ZaldeNix
 {
@@ -74,7 +74,7 @@ namespace ZaldeNix
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             INSApplication app = null;
-            ObnenexSettingsControl.s_ObnenexSettings.OpenDefaultApplication(out app);
+            NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out app);
             this.Application = app;
             if (_profile == null)
             {
@@ -88,14 +88,14 @@ namespace ZaldeNix
 
             PART_RadioButton.Checked += PART_RadioButton_Checked;
             INSNotificationClient client = this;
-            ObnenexSettingsControl.s_ObnenexSettings.RegisterNotificationClient(ref client);
+            NahimicSettingsControl.s_NahimicSettings.RegisterNotificationClient(ref client);
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             PART_RadioButton.Checked -= PART_RadioButton_Checked;
             INSNotificationClient client = this;
-            ObnenexSettingsControl.s_ObnenexSettings.UnregisterNotificationClient(ref client);
+            NahimicSettingsControl.s_NahimicSettings.UnregisterNotificationClient(ref client);
         }
 
         private void PART_RadioButton_Checked(object sender, RoutedEventArgs e)
@@ -136,11 +136,11 @@ namespace ZaldeNix
             {
                 int nCount = 0;
                 int nIndex;
-                ((INSControl)ObnenexSettingsControl.s_ObnenexSettings).GetProfileCount(ref nCount);
+                ((INSControl)NahimicSettingsControl.s_NahimicSettings).GetProfileCount(ref nCount);
                 for (nIndex = 0; nIndex < nCount; nIndex++)
                 {
                     INSProfile nSProfile = null;
-                    ((INSControl)ObnenexSettingsControl.s_ObnenexSettings).GetProfile(nIndex, ref nSProfile);
+                    ((INSControl)NahimicSettingsControl.s_NahimicSettings).GetProfile(nIndex, ref nSProfile);
                     string name = null;
                     nSProfile.GetName(out name);
                     if (name == profileName)
@@ -164,7 +164,7 @@ namespace ZaldeNix
             if (this._profile != null)
             {
                 INSProfile nSProfileCurrentProfile = null;
-                ((INSControl)ObnenexSettingsControl.s_ObnenexSettings).GetGlobalProfile(out nSProfileCurrentProfile);
+                ((INSControl)NahimicSettingsControl.s_NahimicSettings).GetGlobalProfile(out nSProfileCurrentProfile);
                 nSProfileCurrentProfile.GetId(ref eId);
                 CurrentProfileId = eId;
                 if (this._profile.ID == eId)
@@ -180,7 +180,7 @@ namespace ZaldeNix
         {
             if (_profile != null)
             {
-                ((INSControl)ObnenexSettingsControl.s_ObnenexSettings).SetGlobalProfile(_profile.INSProfile);
+                ((INSControl)NahimicSettingsControl.s_NahimicSettings).SetGlobalProfile(_profile.INSProfile);
                 Application.SetProfile(_profile.INSProfile);
             }
         }
@@ -205,7 +205,7 @@ namespace ZaldeNix
 
         }
 
-        public void GlobalSettingChanged(EObnenexSetting value)
+        public void GlobalSettingChanged(ENahimicSetting value)
         {
         }
 
@@ -229,7 +229,7 @@ namespace ZaldeNix
         {
         }
 
-        public void ApplicationSettingChanged(Guid appId, EObnenexSetting eSetting)
+        public void ApplicationSettingChanged(Guid appId, ENahimicSetting eSetting)
         {
         }
 
@@ -241,7 +241,7 @@ namespace ZaldeNix
         {
         }
 
-        public void ProfileSettingChanged(Guid profileId, EObnenexSetting eSetting)
+        public void ProfileSettingChanged(Guid profileId, ENahimicSetting eSetting)
         {
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 
 namespace ZaldeNix
 {
@@ -49,7 +49,7 @@ namespace ZaldeNix
         private void ProfileDeleteButton_Click(object sender, RoutedEventArgs e)
         {
             INSProfile? profile = null;
-            _ = ObnenexSettingsControl.s_ObnenexSettings.OpenProfile(ProfileId, out profile);
+            _ = NahimicSettingsControl.s_NahimicSettings.OpenProfile(ProfileId, out profile);
             if(profile is not null)
             {
                 bool canDelete = false;
@@ -67,14 +67,14 @@ namespace ZaldeNix
         public void DeleteProfile()
         {
             INSProfile? profile = null;
-            _ = ObnenexSettingsControl.s_ObnenexSettings.OpenProfile(ProfileId, out profile);
+            _ = NahimicSettingsControl.s_NahimicSettings.OpenProfile(ProfileId, out profile);
             if (profile is not null)
             {
                 bool canDelete = false;
                 profile.CanBeDeleted(out canDelete);
                 if (canDelete)
                 {
-                    ObnenexSettingsControl.s_ObnenexSettings.RemoveProfile(profile);
+                    NahimicSettingsControl.s_NahimicSettings.RemoveProfile(profile);
                 }
             }
         }
@@ -88,7 +88,7 @@ namespace ZaldeNix
         private void InternalUpdate()
         {
             INSProfile? profile = null;
-            _ = ObnenexSettingsControl.s_ObnenexSettings.OpenProfile(ProfileId, out profile);
+            _ = NahimicSettingsControl.s_NahimicSettings.OpenProfile(ProfileId, out profile);
             bool canBeDeleted;
             profile!.CanBeDeleted(out canBeDeleted);
             IsEnabled = canBeDeleted;

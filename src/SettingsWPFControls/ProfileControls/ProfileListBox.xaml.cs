@@ -1,4 +1,4 @@
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 using ZaldeNix.ProfileControls;
 using System;
 using System.Collections;
@@ -64,10 +64,10 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
 
     private void UserControl_Loaded(object sender, RoutedEventArgs e)
     {
-        _ = ObnenexSettingsControl.s_ObnenexSettings.OpenDefaultApplication(out INSApplication? appliction);
+        _ = NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out INSApplication? appliction);
         Application = appliction;
         INSNotificationClient client = this;
-        _ = ObnenexSettingsControl.s_ObnenexSettings.RegisterNotificationClient(ref client);
+        _ = NahimicSettingsControl.s_NahimicSettings.RegisterNotificationClient(ref client);
 
         LoadProfiles();
         UpdateSelectedProfile();
@@ -76,7 +76,7 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
     private void UserControl_Unloaded(object sender, RoutedEventArgs e)
     {
         INSNotificationClient client = this;
-        _ = ObnenexSettingsControl.s_ObnenexSettings.UnregisterNotificationClient(ref client);
+        _ = NahimicSettingsControl.s_NahimicSettings.UnregisterNotificationClient(ref client);
     }
 
     private void LoadProfiles()
@@ -86,12 +86,12 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
             _profiles.Clear();
 
             int count = 0;
-            _ = ObnenexSettingsControl.s_ObnenexSettings.GetProfileCount(ref count);
+            _ = NahimicSettingsControl.s_NahimicSettings.GetProfileCount(ref count);
 
             for (int i = 0; i < count; i++)
             {
                 INSProfile? insProfile = null;
-                _ = ObnenexSettingsControl.s_ObnenexSettings.GetProfile(i, ref insProfile);
+                _ = NahimicSettingsControl.s_NahimicSettings.GetProfile(i, ref insProfile);
                 _profiles.Add(new NSProfile(insProfile!));
             }
         }
@@ -157,12 +157,12 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
     public void ProfileAdded(Guid profileId)
     {
         int count = 0;
-        _ = ObnenexSettingsControl.s_ObnenexSettings!.GetProfileCount(ref count);
+        _ = NahimicSettingsControl.s_NahimicSettings!.GetProfileCount(ref count);
         Guid idProfile = new();
         for (int i = 0; i < count; i++)
         {
             INSProfile profile = null;
-            _ = ObnenexSettingsControl.s_ObnenexSettings.GetProfile(i, ref profile);
+            _ = NahimicSettingsControl.s_NahimicSettings.GetProfile(i, ref profile);
             profile.GetId(ref idProfile);
             if (profileId == idProfile)
             {
@@ -184,7 +184,7 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
         });
     }
 
-    public void GlobalSettingChanged(EObnenexSetting value)
+    public void GlobalSettingChanged(ENahimicSetting value)
     {
     }
 
@@ -200,7 +200,7 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
     {
     }
 
-    public void ApplicationSettingChanged(Guid appId, EObnenexSetting value)
+    public void ApplicationSettingChanged(Guid appId, ENahimicSetting value)
     {
     }
 
@@ -212,7 +212,7 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
     {
     }
 
-    public void ProfileSettingChanged(Guid profileId, EObnenexSetting value)
+    public void ProfileSettingChanged(Guid profileId, ENahimicSetting value)
     {
     }
 
@@ -221,7 +221,7 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
         if (_profile is not null)
         {
             INSProfile? refProfile = null;
-            ObnenexSettingsControl.s_ObnenexSettings!.DuplicateProfile(_profile.ID, ref refProfile);
+            NahimicSettingsControl.s_NahimicSettings!.DuplicateProfile(_profile.ID, ref refProfile);
         }
 
         LoadProfiles();
@@ -232,7 +232,7 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
     {
         if (_profile is not null)
         {
-            _ = ObnenexSettingsControl.s_ObnenexSettings!.RemoveProfile(_profile.INSProfile);
+            _ = NahimicSettingsControl.s_NahimicSettings!.RemoveProfile(_profile.INSProfile);
             _profile = null;
 
             LoadProfiles();

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 
 namespace ZaldeNix
 {
@@ -39,7 +39,7 @@ namespace ZaldeNix
         {
             INSProfile nSProfile;
 
-            ObnenexSettingsControl.s_ObnenexSettings.OpenProfile(this.ProfileId, out nSProfile);
+            NahimicSettingsControl.s_NahimicSettings.OpenProfile(this.ProfileId, out nSProfile);
             if (nSProfile != null)
             {
                 bool canbeReset = false;
@@ -56,7 +56,7 @@ namespace ZaldeNix
         {
             INSProfile nSProfile = null;
 
-            ObnenexSettingsControl.s_ObnenexSettings.OpenProfile(this.ProfileId, out nSProfile);
+            NahimicSettingsControl.s_NahimicSettings.OpenProfile(this.ProfileId, out nSProfile);
             bool b = false;
             if (nSProfile != null)
             {

@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 using System.Globalization;
 using System.IO;
 using System.Linq;

@@ -1,5 +1,5 @@
 using AudioDeviceManager;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -71,33 +71,33 @@ public static class ESpeakersDeflautValues
         return GetDefaultAngle(speakerId) * (Math.PI / 180.0);
     }
 
-    public static EObnenexSetting GetEObnenexSetting(ESpeakerId speakerId)
+    public static ENahimicSetting GetEObnenexSetting(ESpeakerId speakerId)
     {
         switch (speakerId)
         {
-            case ESpeakerId.k_FrontLeft20: return EObnenexSetting.SpeakerPosAngleFrontLeft;
-            case ESpeakerId.k_FrontRight20: return EObnenexSetting.SpeakerPosAngleFrontRight;
+            case ESpeakerId.k_FrontLeft20: return ENahimicSetting.NS_SETTING_SPEAKERPOSFL;
+            case ESpeakerId.k_FrontRight20: return ENahimicSetting.NS_SETTING_SPEAKERPOSFR;
 
-            case ESpeakerId.k_FrontLeft40: return EObnenexSetting.SpeakerPosAngleFrontLeft;
-            case ESpeakerId.k_FrontRight40: return EObnenexSetting.SpeakerPosAngleFrontRight;
-            case ESpeakerId.k_RearLeft40: return EObnenexSetting.SpeakerPosAngleRearLeft;
-            case ESpeakerId.k_RearRight40: return EObnenexSetting.SpeakerPosAngleRearRight;
+            case ESpeakerId.k_FrontLeft40: return ENahimicSetting.NS_SETTING_SPEAKERPOSFL;
+            case ESpeakerId.k_FrontRight40: return ENahimicSetting.NS_SETTING_SPEAKERPOSFR;
+            case ESpeakerId.k_RearLeft40: return ENahimicSetting.NS_SETTING_SPEAKERPOSRL;
+            case ESpeakerId.k_RearRight40: return ENahimicSetting.NS_SETTING_SPEAKERPOSRR;
 
-            case ESpeakerId.k_FrontLeft51: return EObnenexSetting.SpeakerPosAngleFrontLeft;
-            case ESpeakerId.k_FrontRight51: return EObnenexSetting.SpeakerPosAngleFrontRight;
-            case ESpeakerId.k_Center51: return EObnenexSetting.SpeakerPosAngleCenter;
-            case ESpeakerId.k_SubWoofer51: return EObnenexSetting.SpeakerPosAngleSbuwoofer;
-            case ESpeakerId.k_RearLeft51: return EObnenexSetting.SpeakerPosAngleRearLeft;
-            case ESpeakerId.k_RearRight51: return EObnenexSetting.SpeakerPosAngleRearRight;
+            case ESpeakerId.k_FrontLeft51: return ENahimicSetting.NS_SETTING_SPEAKERPOSFL;
+            case ESpeakerId.k_FrontRight51: return ENahimicSetting.NS_SETTING_SPEAKERPOSFR;
+            case ESpeakerId.k_Center51: return ENahimicSetting.NS_SETTING_SPEAKERPOSC;
+            case ESpeakerId.k_SubWoofer51: return ENahimicSetting.NS_SETTING_SPEAKERPOSSW;
+            case ESpeakerId.k_RearLeft51: return ENahimicSetting.NS_SETTING_SPEAKERPOSRL;
+            case ESpeakerId.k_RearRight51: return ENahimicSetting.NS_SETTING_SPEAKERPOSRR;
 
-            case ESpeakerId.k_FrontLeft71: return EObnenexSetting.SpeakerPosAngleFrontLeft;
-            case ESpeakerId.k_FrontRight71: return EObnenexSetting.SpeakerPosAngleFrontRight;
-            case ESpeakerId.k_Center71: return EObnenexSetting.SpeakerPosAngleCenter;
-            case ESpeakerId.k_SubWoofer71: return EObnenexSetting.SpeakerPosAngleSbuwoofer;
-            case ESpeakerId.k_RearLeft71: return EObnenexSetting.SpeakerPosAngleRearLeft;
-            case ESpeakerId.k_RearRight71: return EObnenexSetting.SpeakerPosAngleRearRight;
-            case ESpeakerId.k_SideLeft71: return EObnenexSetting.SpeakerPosAngleSideLeft;
-            case ESpeakerId.k_SideRight71: return EObnenexSetting.SpeakerPosAngleSideRight;
+            case ESpeakerId.k_FrontLeft71: return ENahimicSetting.NS_SETTING_SPEAKERPOSFL;
+            case ESpeakerId.k_FrontRight71: return ENahimicSetting.NS_SETTING_SPEAKERPOSFR;
+            case ESpeakerId.k_Center71: return ENahimicSetting.NS_SETTING_SPEAKERPOSC;
+            case ESpeakerId.k_SubWoofer71: return ENahimicSetting.NS_SETTING_SPEAKERPOSSW;
+            case ESpeakerId.k_RearLeft71: return ENahimicSetting.NS_SETTING_SPEAKERPOSRL;
+            case ESpeakerId.k_RearRight71: return ENahimicSetting.NS_SETTING_SPEAKERPOSRR;
+            case ESpeakerId.k_SideLeft71: return ENahimicSetting.NS_SETTING_SPEAKERPOSSL;
+            case ESpeakerId.k_SideRight71: return ENahimicSetting.NS_SETTING_SPEAKERPOSSR;
 
             default: throw new Exception("Unknowed SpeakerId");
         }
@@ -147,7 +147,7 @@ public class NSSpeaker
 {
     public static readonly System.Windows.DependencyProperty NSSpkTooltipProperty = System.Windows.DependencyProperty.Register("NSSpkTooltip", typeof(object), typeof(NSSpeaker));
 
-    private EObnenexSetting nsAudioChannelSetting = EObnenexSetting.SpeakerPosAngleFrontLeft;
+    private ENahimicSetting nsAudioChannelSetting = ENahimicSetting.NS_SETTING_SPEAKERPOSFL;
     private double defRadAngle = 30.0;
     private EAudioMask audioMask = EAudioMask.k_STEREO;
     private ESpeakerId speakerId;
@@ -168,7 +168,7 @@ public class NSSpeaker
         }
     }
 
-    public EObnenexSetting NSAudioChannelSetting => nsAudioChannelSetting;
+    public ENahimicSetting NSAudioChannelSetting => nsAudioChannelSetting;
 
     public EAudioMask NSAudioMask => audioMask;
 

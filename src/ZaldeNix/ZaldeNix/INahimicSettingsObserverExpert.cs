@@ -1,4 +1,5 @@
 using NahimicSettingsControlExpertLib;
+using NahimicSettingsControlLib;
 using System;
 
 namespace ZaldeNix

@@ -146,8 +146,8 @@ namespace ZaldeNix
             get
             {
                 if (this.SettingsHandler.NSSetting == null) return false;
-                ENahimicSettingType type;
-                this.SettingsHandler.NSSetting.GetType(out type);
+                ENahimicSettingType type = default(ENahimicSettingType);
+                this.SettingsHandler.NSSetting.GetType(ref type);
                 if (type != ENahimicSettingType.EFloat) return false;
                 return true;
             }

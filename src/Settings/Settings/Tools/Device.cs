@@ -1,4 +1,4 @@
-using ObnenexSettingsControlExpertLib;
+using NahimicSettingsControlExpertLib;
 using System;
 
 namespace ZaldeNix

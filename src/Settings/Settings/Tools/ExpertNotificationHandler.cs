@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ObnenexSettingsControlExpertLib;
+using NahimicSettingsControlExpertLib;
+using NahimicSettingsControlLib;
 
 namespace ZaldeNix
 {
@@ -8,7 +9,7 @@ namespace ZaldeNix
     {
         public ObnenexSettingsObserverHandlerExpert()
         {
-            m_Observers = new List<IObnenexSettingsObserverExpert>();
+            m_Observers = new List<INahimicSettingsObserverExpert>();
         }
 
 		~ObnenexSettingsObserverHandlerExpert()
@@ -30,20 +31,20 @@ namespace ZaldeNix
             GC.SuppressFinalize(this);
         }
     
-        public void Subscribe(IObnenexSettingsObserverExpert observer)
+        public void Subscribe(INahimicSettingsObserverExpert observer)
         {
             lock(this)
             {
                 if (!m_bRegistered)
                 {
-                    ObnenexSettingsControlExpert.s_ObnenexSettings.RegisterExpertNotificationClient(this as INSExpertNotificationClient);
+                    NahimicSettingsControlExpert.s_NahimicSettings.RegisterExpertNotificationClient(this as INSExpertNotificationClient);
                     m_bRegistered = true;
                 }
             }
             this.m_Observers.Add(observer);
         }
         
-        public void Unsubscribe(IObnenexSettingsObserverExpert observer)
+        public void Unsubscribe(INahimicSettingsObserverExpert observer)
         {
             lock(this)
             {
@@ -51,18 +52,18 @@ namespace ZaldeNix
 
                 if (m_bRegistered && (m_Observers.Count == 0))
                 {
-                    ObnenexSettingsControlExpert.s_ObnenexSettings.UnregisterExpertNotificationClient(this as INSExpertNotificationClient);
+                    NahimicSettingsControlExpert.s_NahimicSettings.UnregisterExpertNotificationClient(this as INSExpertNotificationClient);
                     m_bRegistered = false;
                 }
             }
         }
 
-        public void Notify(EObnenexSetting value, Guid? deviceId)
+        public void Notify(ENahimicSetting value, Guid? deviceId)
         {
             if (m_Observers == null)   return;
-            List<IObnenexSettingsObserverExpert> tmpObservers = new List<IObnenexSettingsObserverExpert>();
+            List<INahimicSettingsObserverExpert> tmpObservers = new List<INahimicSettingsObserverExpert>();
 
-            foreach (IObnenexSettingsObserverExpert observer in m_Observers)
+            foreach (INahimicSettingsObserverExpert observer in m_Observers)
             {
                 if (!observer.IsBlind)
                 {
@@ -70,13 +71,13 @@ namespace ZaldeNix
                 }    
             }
 
-            foreach (IObnenexSettingsObserverExpert observer in tmpObservers)
+            foreach (INahimicSettingsObserverExpert observer in tmpObservers)
             {	
 				observer.SettingChanged(value, deviceId);
             }
         }
 
-        public void GlobalSettingChanged(EObnenexSetting value)
+        public void GlobalSettingChanged(ENahimicSetting value)
         {
 			Notify(value, null);
         }
@@ -96,12 +97,12 @@ namespace ZaldeNix
 			// We don't recreate full views since we already notify every mixer changes.
         }
 
-        public void DeviceSettingChanged(Guid DeviceGuid, EObnenexSetting value)
+        public void DeviceSettingChanged(Guid DeviceGuid, ENahimicSetting value)
         {
             Notify(value, DeviceGuid);
         }
 
-        private List<IObnenexSettingsObserverExpert> m_Observers;
+        private List<INahimicSettingsObserverExpert> m_Observers;
         private bool m_bRegistered;
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 using System.Windows.Media;
 using System.Threading;
 
@@ -90,13 +90,13 @@ namespace ZaldeNix
         {
             InitializeComponent();
             IsTemplateApplied = false;
-            NSettingList = new ObnenexSettingEntryList {   new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_FrontLeftAngle),
-														   new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_FrontRightAngle),
-                                                           new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_SLAngle),
-                                                           new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_FCAngle),
-                                                           new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_SubAngle),
-                                                           new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_RLAngle),
-                                                           new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_RRAngle) 
+            NSettingList = new NahimicSettingEntryList {   new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSFL),
+														   new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSFR),
+                                                           new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSSL),
+                                                           new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSC),
+                                                           new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSSW),
+                                                           new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSRL),
+                                                           new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSRR) 
                                                         };
         }
 
@@ -165,7 +165,7 @@ namespace ZaldeNix
                     // Update the angle of the speaker position
                     speaker.MMDeviceId = this.MMDeviceID;
                     float angleInDegree = 0;
-                    EObnenexSetting eSetting = new EObnenexSetting();
+                    ENahimicSetting eSetting = new ENahimicSetting();
                     foreach (INSSetting setting in SettingsHandler.NSSettingList)
                     {
                         setting.GetSetting(ref eSetting);
@@ -210,7 +210,7 @@ namespace ZaldeNix
             }
         }
 
-        public override void Notify(EObnenexSetting eSetting)
+        public override void Notify(ENahimicSetting eSetting)
         {
             //Check if notification was emitted for a speaker
             foreach (NSSpeaker speaker in this.NSSpeakers)
@@ -218,7 +218,7 @@ namespace ZaldeNix
                 if (eSetting == speaker.NSAudioChannelSetting)
                 {
                     float angleInDegree = 0;
-                    EObnenexSetting eSetting2 = new EObnenexSetting();
+                    ENahimicSetting eSetting2 = new ENahimicSetting();
                     foreach (INSSetting setting in SettingsHandler.NSSettingList)
                     {
                         setting.GetSetting(ref eSetting2);
@@ -305,7 +305,7 @@ namespace ZaldeNix
             // Update the Obnenex Settings
             foreach (INSSetting setting in SettingsHandler.NSSettingList)
             {
-                EObnenexSetting eAudioSetting = new EObnenexSetting();
+                ENahimicSetting eAudioSetting = new ENahimicSetting();
                 setting.GetSetting(ref eAudioSetting);
                 if (eAudioSetting == speaker.NSAudioChannelSetting)
                 {
@@ -343,7 +343,7 @@ namespace ZaldeNix
             speakerButton.Content = (int)speaker.NSRadAngle;
         }
 
-        private void PlaySpeakerDemoSound(EObnenexSetting eAudioChannelSetting)
+        private void PlaySpeakerDemoSound(ENahimicSetting eAudioChannelSetting)
         {
             foreach (NSSpeaker speaker in NSSpeakers)
             {
@@ -407,7 +407,7 @@ namespace ZaldeNix
                 float MinValueTrait;
                 float DefaultValueTrait;
 
-                EObnenexSetting eAudioSetting = new EObnenexSetting();
+                ENahimicSetting eAudioSetting = new ENahimicSetting();
                 MaxValueTrait = 0;
                 MinValueTrait = 0;
                 DefaultValueTrait = 0;

@@ -4,7 +4,7 @@ using System.Windows.Media.Animation;
 
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 using System.Threading;
 using System.Windows.Threading;
 
@@ -24,14 +24,14 @@ namespace ZaldeNix
             ns3DSpkPosList.Add(new NS3DSpkPos("Front-Panned", 30, -30, 0, 0, 110, -110, 60, -60));
             ns3DSpkPosList.Add(new NS3DSpkPos("Rear-Panned", 30, -30, 0, 0, 160, -160, 110, -110));
             
-            NSettingList = new ObnenexSettingEntryList { new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_FrontLeftAngle),
-														 new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_FrontRightAngle),
-                                                         new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_SLAngle),
-                                                         new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_SRAngle),
-                                                         new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_FCAngle), 
-                                                         new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_SubAngle), 										                                                      
-														 new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_RLAngle),
-                                                         new ObnenexSettingEntry(EObnenexSetting.k_NSPull7_1_RRAngle)
+            NSettingList = new NahimicSettingEntryList { new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSFL),
+														 new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSFR),
+                                                         new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSSL),
+                                                         new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSSR),
+                                                         new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSC), 
+                                                         new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSSW), 										                                                      
+														 new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSRL),
+                                                         new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSRR)
 														}; 
         }
 
@@ -122,7 +122,7 @@ namespace ZaldeNix
             UpdateComboBox();
         }
 
-        public override void Notify(EObnenexSetting eSetting)
+        public override void Notify(ENahimicSetting eSetting)
         {
             lock (this)
             {
