@@ -12,7 +12,7 @@ namespace ZaldeNix
     public partial class GlobalProfileRadioButton : UserControl, INSNotificationClient2, INSNotificationClient
     {
         public static readonly DependencyProperty ApplicationProperty =
-            DependencyProperty.Register("Application", typeof(INSApplication), typeof(ProfileRadioButton), new PropertyMetadata(OnApplicationChanged));
+            DependencyProperty.Register("Application", typeof(INSApplication), typeof(GlobalProfileRadioButton), new PropertyMetadata(OnApplicationChanged));
         public static readonly DependencyProperty ProfileNameProperty =
             DependencyProperty.Register("ProfileName", typeof(String), typeof(GlobalProfileRadioButton), new PropertyMetadata(OnProfileNameChanged));
         public static readonly DependencyProperty CurrentProfileIdProperty =

@@ -20,17 +20,17 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
         (
             nameof(Application),
             typeof(INSApplication),
-            typeof(ProfileRadioButton),
+            typeof(ProfileListBox),
             new(OnApplicationChanged)
         );
 
     // Using a DependencyProperty as the backing store for ProfileName.  This enables animation, styling, binding, etc...
     public static readonly DependencyProperty ProfileNameProperty =
-        DependencyProperty.Register("ProfileName", typeof(string), typeof(ProfileRadioButton), new System.Windows.PropertyMetadata(new System.Windows.PropertyChangedCallback(OnProfileNameChanged)));
+        DependencyProperty.Register("ProfileName", typeof(string), typeof(ProfileListBox), new System.Windows.PropertyMetadata(new System.Windows.PropertyChangedCallback(OnProfileNameChanged)));
 
     // Using a DependencyProperty as the backing store for CurrentProfileId.  This enables animation, styling, binding, etc...
     public static readonly DependencyProperty CurrentProfileIdProperty =
-        DependencyProperty.Register("CurrentProfileId", typeof(System.Guid), typeof(ProfileRadioButton));
+        DependencyProperty.Register("CurrentProfileId", typeof(System.Guid), typeof(ProfileListBox));
 
     private ObservableCollection<NSProfile> _profiles = new();
     private NSProfile? _profile;
@@ -99,6 +99,13 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
 
     private void UpdateSelectedProfile()
     {
+        if (Application is null)
+            return;
+
+        Application.GetProfile(out INSProfile? profile);
+        int index = profile is null ? -1 : _profiles.IndexOf(new NSProfile(profile));
+        _profile = index < 0 ? null : _profiles[index];
+        PART_ListBox.SelectedItem = _profile;
     }
 
     public override void OnApplyTemplate()

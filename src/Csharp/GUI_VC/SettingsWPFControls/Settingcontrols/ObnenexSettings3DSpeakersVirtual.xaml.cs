@@ -93,6 +93,7 @@ namespace ZaldeNix
             NSettingList = new NahimicSettingEntryList {   new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSFL),
 														   new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSFR),
                                                            new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSSL),
+                                                           new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSSR),
                                                            new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSC),
                                                            new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSSW),
                                                            new NahimicSettingEntry(ENahimicSetting.NS_SETTING_SPEAKERPOSRL),
