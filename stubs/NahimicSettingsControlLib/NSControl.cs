@@ -22,11 +22,13 @@ namespace NahimicSettingsControlLib
         public NSControl()
         {
             m_Store = new Store(setting => Notify(client => client.GlobalSettingChanged(setting)), EqPresets.Capture);
-            foreach (string name in new[] { "Music", "Movie", "Gaming", "Communication" })
+            // The default profile answers to the id that the controls use for "the default profile".
+            m_DefaultProfile = new Profile(this, "Music", true, new Guid("53987014-b2b2-423e-9f46-bf34de17f183"));
+            m_Profiles.Add(m_DefaultProfile);
+            foreach (string name in new[] { "Movie", "Gaming", "Communication" })
             {
-                m_Profiles.Add(new Profile(this, name, true));
+                m_Profiles.Add(new Profile(this, name, true, Guid.NewGuid()));
             }
-            m_DefaultProfile = m_Profiles[0];
             m_GlobalProfile = m_DefaultProfile;
             m_Applications.Add(new Application(this, "Default", m_DefaultProfile));
         }
@@ -56,7 +58,7 @@ namespace NahimicSettingsControlLib
 
         public void AddProfile(string name, ref INSProfile profile)
         {
-            profile = Add(new Profile(this, name, false));
+            profile = Add(new Profile(this, name, false, Guid.NewGuid()));
         }
 
         public void DuplicateProfile(Guid id, ref INSProfile profile)
@@ -64,7 +66,7 @@ namespace NahimicSettingsControlLib
             Profile source = m_Profiles.Find(p => p.Id == id);
             if (source == null)
                 throw new COMException("Unknown profile " + id, Store.E_INVALIDARG);
-            var copy = new Profile(this, source.Name + " copy", false);
+            var copy = new Profile(this, source.Name + " copy", false, Guid.NewGuid());
             copy.Store.CopyFrom(source.Store);
             profile = Add(copy);
         }
@@ -152,15 +154,16 @@ namespace NahimicSettingsControlLib
 
     internal class Profile : INSProfile
     {
-        public readonly Guid Id = Guid.NewGuid();
+        public readonly Guid Id;
         public readonly string Name;
         public readonly bool IsFactory;
         public readonly Store Store;
         private readonly NSControl m_Control;
 
-        public Profile(NSControl control, string name, bool isFactory)
+        public Profile(NSControl control, string name, bool isFactory, Guid id)
         {
             m_Control = control;
+            Id = id;
             Name = name;
             IsFactory = isFactory;
             Store = new Store(setting => control.Notify(client => client.ProfileSettingChanged(Id, setting)), EqPresets.Render);

@@ -54,7 +54,7 @@ namespace ZaldeNix
         public void UpdateVumeter(object sender, EventArgs e)
         {
             float energy = 0.0f;
-            NahimicSettingsControl.s_NahimicSettings.GetVUMeterEnergy(NSetting, this._NSTarget, ref energy);
+            NahimicSettingsControl.s_NahimicSettings.GetVUMeterEnergy(NSetting, this.NSTarget, ref energy);
 
             SettingsValue = energy;
             this.PART_NSVumeter.Value = energy;
