@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using NahimicSettingsControlLib;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace ZaldeNix.Tests
 {
     public class NotificationTests
     {
-        private class Observer : INahimicSettingsObserver
+        private const ENahimicSetting Switch = ENahimicSetting.NSETTINGID_GLOBAL_MANUAL_OVERRIDE;
+
+        private class Observer : INahimicSettingsObserver, INahimicSettingsObserverExpert
         {
             public readonly List<(ENahimicSetting, Guid?, Guid?)> Changes = new List<(ENahimicSetting, Guid?, Guid?)>();
 
@@ -20,12 +20,28 @@ namespace ZaldeNix.Tests
                 Changes.Add((eSetting, appId, profileId));
             }
 
+            public void SettingChanged(ENahimicSetting eSetting, Guid? deviceId)
+            {
+                Changes.Add((eSetting, null, deviceId));
+            }
+
             public void StreamListChanged()
             {
             }
 
             public void ApplicationAdded(Guid appId)
             {
+            }
+        }
+
+        // Counts what the service still sends to the handler.
+        private class Probe : NahimicSettingsObserverHandler, INSNotificationClient
+        {
+            public int Calls;
+
+            void INSNotificationClient.ProfileSettingChanged(Guid profileID, ENahimicSetting value)
+            {
+                Calls++;
             }
         }
 
@@ -38,19 +54,48 @@ namespace ZaldeNix.Tests
             handler.Subscribe(seeing);
             handler.Subscribe(blind);
 
-            INSProfile profile = null;
-            NahimicSettingsControl.s_NahimicSettings.AddProfile("relay", ref profile);
-            Guid profileId = Guid.Empty;
-            profile.GetId(ref profileId);
-            INSStore store = null;
-            profile.OpenStore(ref store);
-            store.OpenSetting(ENahimicSetting.NSETTINGID_KAE_BANDEQ_GAIN3, out INSSetting setting);
-            setting.SetFloatSetting(5f);
+            INSStore store = Helpers.AddProfile("relay", out Guid profileId);
+            Helpers.Toggle(store, Switch);
             handler.Unsubscribe(seeing);
             handler.Unsubscribe(blind);
 
-            Assert.Contains((ENahimicSetting.NSETTINGID_KAE_BANDEQ_GAIN3, (Guid?)null, (Guid?)profileId), seeing.Changes);
+            Assert.Equal(new[] { (Switch, (Guid?)null, (Guid?)profileId) }, seeing.Changes);
             Assert.Empty(blind.Changes);
+        }
+
+        [Fact]
+        public void HandlerLeavesTheServiceWhenItsLastObserverLeaves()
+        {
+            var probe = new Probe();
+            var first = new Observer();
+            var second = new Observer();
+            INSStore store = Helpers.AddProfile("probe", out _);
+
+            probe.Subscribe(first);
+            probe.Subscribe(second);
+            probe.Unsubscribe(first);
+            Helpers.Toggle(store, Switch);
+            probe.Unsubscribe(second);
+            Helpers.Toggle(store, Switch);
+
+            Assert.Equal(1, probe.Calls);
+        }
+
+        [Fact]
+        public void ExpertHandlerHandsOnADeviceChangeWithTheDeviceId()
+        {
+            var handler = new ObnenexSettingsObserverHandlerExpert();
+            var observer = new Observer();
+            handler.Subscribe(observer);
+
+            NahimicSettingsControlExpertLib.INSDevice device = null;
+            NahimicSettingsControlExpert.s_NahimicSettings.GetDevice(0, ref device);
+            device.GetId(out Guid deviceId);
+            device.OpenStore(out NahimicSettingsControlExpertLib.INSStore store);
+            Helpers.Toggle(store, Switch);
+            handler.Unsubscribe(observer);
+
+            Assert.Equal(new[] { (Switch, (Guid?)null, (Guid?)deviceId) }, observer.Changes);
         }
     }
 }
