@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ZaldeNix.Example
+{
+    public partial class App : Application
+    {
+    }
+}
