@@ -69,6 +69,8 @@ namespace ZaldeNix
         private void PART_NSDeviceComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             NSDevice currentNSDevice = (NSDevice)PART_NSDeviceComboBox.SelectedItem;
+            if (currentNSDevice == null)
+                return;
             if (!currentNSDevice.Equals(_currentNSDevice))
             {
                 _currentNSDevice = currentNSDevice;

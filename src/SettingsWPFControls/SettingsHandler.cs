@@ -109,7 +109,7 @@ namespace ZaldeNix
 
         public void SettingChanged(ENahimicSetting eSetting, Guid? appId, Guid? profileId)
         {
-            if (m_DeviceId == Guid.Empty && appId == null && profileId == m_StoreProfileId)
+            if (appId == null && (profileId == null || (m_DeviceId == Guid.Empty && profileId == m_StoreProfileId)))
                 Changed(eSetting);
         }
 

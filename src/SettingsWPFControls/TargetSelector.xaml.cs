@@ -34,9 +34,9 @@ namespace ZaldeNix
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            PART_NSTargetComboBox.ItemsSource = _NSTargetList;
             PART_NSTargetComboBox.SelectedItem = NSTarget;
             PART_NSTargetComboBox.SelectionChanged += PART_NSTargetComboBox_SelectionChanged;
-            PART_NSTargetComboBox.ItemsSource = _NSTargetList;
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)

@@ -48,11 +48,12 @@ namespace ZaldeNix.Tests
         }
 
         [Fact]
-        public void HandsOnAChangeOfItsOwnSettingInItsOwnStoreOnly()
+        public void HandsOnAChangeOfItsOwnSettingInItsOwnStoreOrThePlatformStoreOnly()
         {
             const ENahimicSetting own = ENahimicSetting.NSETTINGID_GLOBAL_MANUAL_OVERRIDE;
             NahimicSettingsControlLib.INSStore store = Helpers.AddProfile("notified", out Guid profileId);
             NahimicSettingsControlLib.INSStore otherStore = Helpers.AddProfile("other", out _);
+            NahimicSettingsControl.s_NahimicSettings.OpenStore(out NahimicSettingsControlLib.INSStore platformStore);
             var changes = new List<ENahimicSetting>();
             SettingsHandler handler = Helpers.Handler(false, profileId, Guid.Empty, changes.Add, own);
             handler.Subscribe();
@@ -60,11 +61,12 @@ namespace ZaldeNix.Tests
             Helpers.Toggle(store, ENahimicSetting.NahimicSettingSpeakerVumeterSwitch);
             Helpers.Toggle(otherStore, own);
             Helpers.Toggle(store, own);
+            Helpers.Toggle(platformStore, own);
             handler.IsBlind = true;
             Helpers.Toggle(store, own);
             handler.Unsubscribe();
 
-            Assert.Equal(new[] { own }, changes);
+            Assert.Equal(new[] { own, own }, changes);
         }
     }
 }

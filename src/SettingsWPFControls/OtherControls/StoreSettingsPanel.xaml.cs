@@ -175,6 +175,7 @@ namespace ZaldeNix
         {
             UpdateDeviceData(NSDeviceId);
             UpdateProfileData(NSProfileId);
+            OnApplicationChanged(NSApplicationName);
             UpdateInternalSettings();
         }
         private void NahimicSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)

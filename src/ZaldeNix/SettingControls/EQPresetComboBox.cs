@@ -232,8 +232,8 @@ namespace ZaldeNix
                         if (eqPresetList.Count <= eqCustomIndex)
                         {
                             eqPresetList.Add("Custom");
-                            PART_EQPresetComboBox.SelectedIndex = eqCustomIndex;
                         }
+                        PART_EQPresetComboBox.SelectedIndex = eqCustomIndex;
                         CurrentEQProfile = "Custom";
                     }
                     else
