@@ -28,7 +28,16 @@ namespace ZaldeNix
         {
             if (bDisposing)
             {
-                m_Observers = null;
+                lock (this)
+                {
+                    if (m_bRegistered)
+                    {
+                        INSNotificationClient client = this;
+                        NahimicSettingsControl.s_NahimicSettings.UnregisterNotificationClient(ref client);
+                        m_bRegistered = false;
+                    }
+                    m_Observers = null;
+                }
             }
 
             GC.SuppressFinalize(this);
@@ -44,10 +53,10 @@ namespace ZaldeNix
                     NahimicSettingsControl.s_NahimicSettings.RegisterNotificationClient(ref client);
                     m_bRegistered = true;
                 }
-            }
-            lock (m_Observers)
-            {
-                m_Observers.Add(observer);
+                lock (m_Observers)
+                {
+                    m_Observers.Add(observer);
+                }
             }
         }
 
@@ -71,14 +80,15 @@ namespace ZaldeNix
 
         public void Notify(ENahimicSetting value, Guid? appId, Guid? profileId)
         {
-            if (m_Observers == null)
+            List<INahimicSettingsObserver> observers = m_Observers;
+            if (observers == null)
                 return;
 
             var notifyList = new List<INahimicSettingsObserver>();
 
-            lock (m_Observers)
+            lock (observers)
             {
-                foreach (INahimicSettingsObserver observer in m_Observers)
+                foreach (INahimicSettingsObserver observer in observers)
                 {
                     if (!observer.IsBlind)
                         notifyList.Add(observer);
@@ -93,14 +103,15 @@ namespace ZaldeNix
 
         public void NotifyStreamListChange()
         {
-            if (m_Observers == null)
+            List<INahimicSettingsObserver> observers = m_Observers;
+            if (observers == null)
                 return;
 
             var notifyList = new List<INahimicSettingsObserver>();
 
-            lock (m_Observers)
+            lock (observers)
             {
-                foreach (INahimicSettingsObserver observer in m_Observers)
+                foreach (INahimicSettingsObserver observer in observers)
                 {
                     if (!observer.IsBlind)
                         notifyList.Add(observer);
@@ -115,14 +126,15 @@ namespace ZaldeNix
 
         public void NotifyApplicationAdded(Guid appId)
         {
-            if (m_Observers == null)
+            List<INahimicSettingsObserver> observers = m_Observers;
+            if (observers == null)
                 return;
 
             var notifyList = new List<INahimicSettingsObserver>();
 
-            lock (m_Observers)
+            lock (observers)
             {
-                foreach (INahimicSettingsObserver observer in m_Observers)
+                foreach (INahimicSettingsObserver observer in observers)
                 {
                     if (!observer.IsBlind)
                         notifyList.Add(observer);

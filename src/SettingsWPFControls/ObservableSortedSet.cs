@@ -82,6 +82,10 @@ namespace ZaldeNix
 
         public void Clear()
         {
+            foreach (T item in _innerCollection)
+            {
+                item.PropertyChanged -= this.item_PropertyChanged;
+            }
             _innerCollection.Clear();
             if (CollectionChanged != null)
             {

@@ -85,10 +85,16 @@ namespace AudioDeviceManager
                 }
                 audioAppComPolicyConfig.SetForcedApplicationType(eAppType);
             }
-            playbackDevice.Init(new SampleExtensibleToWaveProvider(sampleProvider));
-            if (forceApplicationName != null)
+            try
             {
-                audioAppComPolicyConfig.SetNoForcedApplicationType();
+                playbackDevice.Init(new SampleExtensibleToWaveProvider(sampleProvider));
+            }
+            finally
+            {
+                if (forceApplicationName != null)
+                {
+                    audioAppComPolicyConfig.SetNoForcedApplicationType();
+                }
             }
         }
 
@@ -224,6 +230,7 @@ namespace AudioDeviceManager
                 {
                     if (playbackDevice.PlaybackState != PlaybackState.Paused)
                     {
+                        playbackDevice.PlaybackStopped -= OnPlaybackStopped;
                         playbackDevice.PlaybackStopped += OnPlaybackStopped;
                     }
 
@@ -251,7 +258,7 @@ namespace AudioDeviceManager
 
         public bool IsLoaded()
         {
-            return fileStream != null;
+            return fileStream != null || loopedFileStream != null;
         }
 
         public void Stop()
@@ -343,6 +350,8 @@ namespace AudioDeviceManager
         {
             get
             {
+                if (IsLooped && loopedFileStream != null)
+                    return loopedFileStream.TotalTime;
                 if (fileStream == null)
                     return new TimeSpan(0);
                 return fileStream.TotalTime;

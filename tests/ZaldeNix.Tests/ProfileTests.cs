@@ -78,6 +78,11 @@ namespace ZaldeNix.Tests
 
             Assert.Equal(new[] { bravo, alpha }, set.ToArray());
             Assert.Equal(new[] { nameof(NotifyCollectionChangedAction.Reset), nameof(NSProfile.IsDefault) }, events);
+
+            set.Clear();
+            events.Clear();
+            bravo.IsDefault = true;
+            Assert.Empty(events);
         }
     }
 }

@@ -55,5 +55,16 @@ namespace ZaldeNix.Tests
             Assert.Throws<Exception>(() => ESpeakersDeflautValues.GetEObnenexSetting((ESpeakerId)99));
             Assert.Throws<Exception>(() => ESpeakersDeflautValues.GetEAudioMask((ESpeakerId)99));
         }
+
+        [Fact]
+        public void SpeakerEqualsOnlyASpeakerOnTheSameChannel()
+        {
+            var sideRight = new NSSpeaker { SpeakerId = ESpeakerId.k_SideRight71 };
+
+            Assert.True(sideRight.Equals(new NSSpeaker { SpeakerId = ESpeakerId.k_SideRight71 }));
+            Assert.False(sideRight.Equals(new NSSpeaker { SpeakerId = ESpeakerId.k_SideLeft71 }));
+            Assert.False(sideRight.Equals(null));
+            Assert.False(sideRight.Equals(ESpeakerId.k_SideRight71));
+        }
     }
 }

@@ -66,9 +66,12 @@ namespace ZaldeNix
 
         private void PlayToggleButton_Loaded(object sender, RoutedEventArgs e)
         {
-            _audioPlayer = new WelroTro();
-            _audioPlayer.AudioStopped += new EventHandler(AudioPlayer_AudioStopped);
-            _bIsAudioTestPlaying = false;
+            if (_audioPlayer == null)
+            {
+                _audioPlayer = new WelroTro();
+                _audioPlayer.AudioStopped += new EventHandler(AudioPlayer_AudioStopped);
+                _bIsAudioTestPlaying = false;
+            }
 
             if (!Path.IsPathRooted(this.File))
             {

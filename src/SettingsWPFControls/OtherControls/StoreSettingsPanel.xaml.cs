@@ -22,6 +22,9 @@ namespace ZaldeNix
             StoreSettingsPanel storeSettingsPanel = ((StoreSettingsPanel)d);
 
             storeSettingsPanel.UpdateInternalSettings();
+            storeSettingsPanel.CoerceValue(NSProfileIdProperty);
+            storeSettingsPanel.CoerceValue(NSApplicationNameProperty);
+            storeSettingsPanel.CoerceValue(NSDeviceIdProperty);
         }
 
         private static object CoerceSettingSource(DependencyObject d, Object value)
@@ -234,6 +237,7 @@ namespace ZaldeNix
             ENahimicSettingDevice device = default(ENahimicSettingDevice);
 
             _ENSettingSource = NSettingSource;
+            PART_StoreSettingsPanel.Children.Clear();
             if (_ENSettingSource == ENahimicSettingSource.NahimicSettingSourceNone)
                 return;
 
@@ -248,8 +252,6 @@ namespace ZaldeNix
 
                     if (numberofsettings > 0)
                     {
-                        PART_StoreSettingsPanel.Children.Clear();
-
                         for (int i = 0; i < numberofsettings; i++)
                         {
                             Boolean b = false;

@@ -89,8 +89,8 @@ namespace ZaldeNix
         {
             INSProfile? profile = null;
             _ = NahimicSettingsControl.s_NahimicSettings.OpenProfile(ProfileId, out profile);
-            bool canBeDeleted;
-            profile!.CanBeDeleted(out canBeDeleted);
+            bool canBeDeleted = false;
+            profile?.CanBeDeleted(out canBeDeleted);
             IsEnabled = canBeDeleted;
         }
     }

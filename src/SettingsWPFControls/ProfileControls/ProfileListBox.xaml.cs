@@ -177,6 +177,7 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
 
                 Console.WriteLine("ProfileSelector ApplicationChanged");
                 Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, () => {
+                    LoadProfiles();
                     PART_ListBox.SelectedItem = _profile;
                 });
             }

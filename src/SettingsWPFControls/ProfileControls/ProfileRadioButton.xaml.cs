@@ -49,7 +49,7 @@ namespace ZaldeNix
         private static void OnProfileNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ProfileRadioButton profileSelector = (ProfileRadioButton)d;
-            profileSelector.SetProfile(e.NewValue.ToString());
+            profileSelector.SetProfile((string)e.NewValue);
             profileSelector.UpdateRadioButton();
         }
 

@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using NahimicSettingsControlLib;
+using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -47,11 +48,15 @@ namespace ZaldeNix
             var res = openFileDialog.ShowDialog();
             if (res ?? false)
             {
-                string[] CoefsStr = File.ReadAllText(openFileDialog.FileName).Split(',');
+                string[] CoefsStr = File.ReadAllText(openFileDialog.FileName).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 var CoefsFloat = new float[CoefsStr.Count()];
                 for (int i = 0; i < CoefsStr.Count(); ++i)
                 {
-                    float.TryParse(CoefsStr[i], NumberStyles.Float, CultureInfo.InvariantCulture, out CoefsFloat[i]);
+                    if (!float.TryParse(CoefsStr[i], NumberStyles.Float, CultureInfo.InvariantCulture, out CoefsFloat[i]))
+                    {
+                        MessageBox.Show("Invalid Value (" + CoefsStr[i] + ") !");
+                        return;
+                    }
                 }
                 FltArray array = new()
                 {

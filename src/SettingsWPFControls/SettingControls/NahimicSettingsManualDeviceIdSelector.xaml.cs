@@ -76,11 +76,13 @@ namespace ZaldeNix
             }
             catch (COMException ex)
             {
+                this.SettingsHandler.IsMuted = false;
                 Console.Out.WriteLine("Error ! Not supported settings: " + ex.Message);
             }
         }
         private void NahimicSettingsManualDeviceIdSelector_Unloaded(object sender, RoutedEventArgs e)
         {
+            PART_NSComboBox.SelectionChanged -= NSManualDeviceIdSelector_SelectionChanged;
         }
 
         public override void OnApplyTemplate()

@@ -68,7 +68,8 @@ namespace ZaldeNix
             float minValue = 0.0f;
             float maxValue = 100.0f;
 
-            SettingsHandler.NSSetting.GetFloatTraits(out defaultValue, out minValue, out maxValue);
+            if (SettingsHandler.NSSetting != null)
+                SettingsHandler.NSSetting.GetFloatTraits(out defaultValue, out minValue, out maxValue);
             SettingsDefault = defaultValue;
             SettingsMinimum = minValue;
             SettingsMaximum = maxValue;

@@ -148,12 +148,13 @@ public class NSSpeaker
     public static readonly System.Windows.DependencyProperty NSSpkTooltipProperty = System.Windows.DependencyProperty.Register("NSSpkTooltip", typeof(object), typeof(NSSpeaker));
 
     private ENahimicSetting nsAudioChannelSetting = ENahimicSetting.NS_SETTING_SPEAKERPOSFL;
-    private double defRadAngle = 30.0;
+    private double defRadAngle = 30.0 * (Math.PI / 180.0);
     private EAudioMask audioMask = EAudioMask.k_STEREO;
     private ESpeakerId speakerId;
 
 
     private static int numAudioPlay = 0;
+    private static readonly object audioLock = new object();
     private WelroTro audioPlayer;
 
     public ESpeakerId SpeakerId
@@ -194,7 +195,7 @@ public class NSSpeaker
 
     public override bool Equals(object? obj)
     {
-        return ((NSSpeaker)obj).NSAudioChannelSetting.Equals(this.NSAudioChannelSetting);
+        return obj is NSSpeaker speaker && speaker.NSAudioChannelSetting.Equals(this.NSAudioChannelSetting);
     }
 
     public override int GetHashCode()
@@ -207,7 +208,7 @@ public class NSSpeaker
         try
         {
             audioPlayer.Stop();
-            lock (audioPlayer)
+            lock (audioLock)
             {
                 audioPlayer.Dispose();
                 audioPlayer = new WelroTro();
@@ -234,11 +235,12 @@ public class NSSpeaker
                 return;
 
             audioPlayer.Stop();
-            lock (audioPlayer)
+            lock (audioLock)
             {
                 audioPlayer.Dispose();
                 audioPlayer = new WelroTro();
                 audioPlayer.IsLooped = true;
+                audioPlayer.SetMMDevice(MMDeviceId);
                 audioPlayer.Load(NSLoopedAudioFile);
                 audioPlayer.AudioStopped += WelroTro_AudioStopped;
                 if (audioPlayer.Play())
@@ -257,7 +259,7 @@ public class NSSpeaker
     {
         try
         {
-            lock (audioPlayer)
+            lock (audioLock)
             {
                 audioPlayer.Stop();
             }
@@ -269,7 +271,7 @@ public class NSSpeaker
 
     private void WelroTro_AudioStopped(object? sender, EventArgs e)
     {
-        lock (audioPlayer)
+        lock (audioLock)
         {
             audioStopped();
         }

@@ -133,7 +133,7 @@ namespace ZaldeNix.ProfileControls
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ID.GetHashCode();
         }
 
         /// Used for Observable interface

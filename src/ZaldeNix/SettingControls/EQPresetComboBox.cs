@@ -40,7 +40,7 @@ namespace ZaldeNix
         }
 
         public static readonly DependencyProperty EqTypeProperty =
-            DependencyProperty.Register("Type", typeof(EEqType),
+            DependencyProperty.Register("EqType", typeof(EEqType),
                                         typeof(EQPresetComboBox), new PropertyMetadata(EEqType.Render));
 
         public EQPresetComboBox()
@@ -169,12 +169,20 @@ namespace ZaldeNix
             {
                 if (_delayedNotifyTimer != null)
                 {
-                    _delayedNotifyTimer.Change(0, Timeout.Infinite);
+                    _delayedNotifyTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     _delayedNotifyTimer.Dispose();
                     _delayedNotifyTimer = null;
                 }
             }
 
+            if (_UpdateEqSettingsNotifyTimer != null)
+            {
+                _UpdateEqSettingsNotifyTimer.Dispose();
+                _UpdateEqSettingsNotifyTimer = null;
+                this.SettingsHandler.IsBlind = false;
+            }
+
+            this.PART_EQPresetComboBox.SelectionChanged -= PART_EQPresetComboBox_SelectionChanged;
             eqPresetList.Clear();
             _isInitialized = false;
         }

@@ -194,13 +194,9 @@ namespace ZaldeNix
                 Maximum = SettingMaximum.Value;
             }
 
-            if (IsLogarithmic)
-                Minimum = Math.Log10(Minimum);
-            PART_Slider.Minimum = Minimum;
+            PART_Slider.Minimum = IsLogarithmic ? Math.Log10(Minimum) : Minimum;
 
-            if (IsLogarithmic)
-                Maximum = Math.Log10(Maximum);
-            PART_Slider.Maximum = Maximum;
+            PART_Slider.Maximum = IsLogarithmic ? Math.Log10(Maximum) : Maximum;
             PART_Slider.Orientation = Orientation;
 
             this.MouseWheel += NahimicSettingsSlider_MouseWheel;
@@ -341,6 +337,7 @@ namespace ZaldeNix
                {
                    _animation.From = PART_Slider.Value;
                    _animation.To = fNewValue;
+                   _animation.Completed -= animation_Completed;
                    _animation.Completed += animation_Completed;
 
                    _mute = true;
@@ -438,7 +435,7 @@ namespace ZaldeNix
 
         private void FormatAutoToolTipContent()
         {
-            if (string.IsNullOrEmpty(AutoToolTipFormat) == false)
+            if (string.IsNullOrEmpty(AutoToolTipFormat) == false && AutoToolTip != null)
             {
                 double d = 0;
                 if (Double.TryParse((string)AutoToolTip.Content, out d))

@@ -26,7 +26,15 @@ namespace ZaldeNix
         {
             if (bDisposing)
             {
-                m_Observers = null;
+                lock(this)
+                {
+                    if (m_bRegistered)
+                    {
+                        NahimicSettingsControlExpert.s_NahimicSettings.UnregisterExpertNotificationClient(this as INSExpertNotificationClient);
+                        m_bRegistered = false;
+                    }
+                    m_Observers = null;
+                }
             }
             GC.SuppressFinalize(this);
         }
@@ -40,8 +48,8 @@ namespace ZaldeNix
                     NahimicSettingsControlExpert.s_NahimicSettings.RegisterExpertNotificationClient(this as INSExpertNotificationClient);
                     m_bRegistered = true;
                 }
+                this.m_Observers.Add(observer);
             }
-            this.m_Observers.Add(observer);
         }
         
         public void Unsubscribe(INahimicSettingsObserverExpert observer)
@@ -60,15 +68,18 @@ namespace ZaldeNix
 
         public void Notify(ENahimicSetting value, Guid? deviceId)
         {
-            if (m_Observers == null)   return;
             List<INahimicSettingsObserverExpert> tmpObservers = new List<INahimicSettingsObserverExpert>();
 
-            foreach (INahimicSettingsObserverExpert observer in m_Observers)
+            lock(this)
             {
-                if (!observer.IsBlind)
+                if (m_Observers == null)   return;
+                foreach (INahimicSettingsObserverExpert observer in m_Observers)
                 {
-                    tmpObservers.Add(observer);
-                }    
+                    if (!observer.IsBlind)
+                    {
+                        tmpObservers.Add(observer);
+                    }    
+                }
             }
 
             foreach (INahimicSettingsObserverExpert observer in tmpObservers)

@@ -23,33 +23,40 @@ namespace ZaldeNix
 
 
         public static readonly DependencyProperty NSAudioMaskProperty =
-          DependencyProperty.Register("NSAudioMask", typeof(EAudioMask), typeof(NahimicSettings3DSpeakersReal));
+          DependencyProperty.Register("NSAudioMask", typeof(EAudioMask), typeof(NahimicSettings3DSpeakersReal), new PropertyMetadata(OnNSAudioMaskChanged));
 
         public EAudioMask NSAudioMask
         {
             get { return (EAudioMask)GetValue(NSAudioMaskProperty); }
-            set
+            set { SetValue(NSAudioMaskProperty, value); }
+        }
+
+        private static void OnNSAudioMaskChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((NahimicSettings3DSpeakersReal)d).UpdateSpeakersMask((EAudioMask)e.NewValue);
+        }
+
+        private void UpdateSpeakersMask(EAudioMask value)
+        {
+            if (NSSpeakers == null)
+                return;
+            foreach (NSSpeaker speaker in NSSpeakers)
             {
-                SetValue(NSAudioMaskProperty, value);
-                foreach (NSSpeaker speaker in NSSpeakers)
+                ObnenexSettingsSpeakerButton speakerButton = speaker.NSSpeakerButton;
+                if (speakerButton != null)
                 {
-                    ObnenexSettingsSpeakerButton speakerButton = speaker.NSSpeakerButton;
-                    if (speakerButton != null)
+                    if (value == speaker.NSAudioMask)
                     {
-                        if (value == speaker.NSAudioMask)
-                        {
-                            speakerButton.Visibility = Visibility.Visible;
-                            speaker.MMDeviceId = MMDeviceID;
-                            UpdateSpeakerAngle(speaker);
-                        }
-                        else
-                        {
-                            speakerButton.Visibility = Visibility.Hidden;
-                        }
+                        speakerButton.Visibility = Visibility.Visible;
+                        speaker.MMDeviceId = MMDeviceID;
+                        UpdateSpeakerAngle(speaker);
+                    }
+                    else
+                    {
+                        speakerButton.Visibility = Visibility.Hidden;
                     }
                 }
             }
-
         }
         public static readonly DependencyProperty NSSpeakersProperty =
            DependencyProperty.Register("NSSpeakers", typeof(NSSpeakerList), typeof(NahimicSettings3DSpeakersReal));
@@ -68,20 +75,24 @@ namespace ZaldeNix
             get { return (double)GetValue(NSSpeakersRadiusProperty); }
             set { SetValue(NSSpeakersRadiusProperty, value); }
         }
-        public static readonly DependencyProperty MMdeviceIDProperty =
-            DependencyProperty.Register("MMdeviceID", typeof(string), typeof(NahimicSettings3DSpeakersReal));
+        public static readonly DependencyProperty MMDeviceIDProperty =
+            DependencyProperty.Register("MMDeviceID", typeof(string), typeof(NahimicSettings3DSpeakersReal), new PropertyMetadata(OnMMDeviceIDChanged));
+
+        private static void OnMMDeviceIDChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((NahimicSettings3DSpeakersReal)d).UpdateSpeakersMMdevice();
+        }
 
         public string MMDeviceID
         {
             get
             {
-                return (string)GetValue(MMdeviceIDProperty);
+                return (string)GetValue(MMDeviceIDProperty);
             }
 
             set
             {
-                SetValue(MMdeviceIDProperty, value);
-                UpdateSpeakersMMdevice();
+                SetValue(MMDeviceIDProperty, value);
             }
         }
 
@@ -173,6 +184,8 @@ namespace ZaldeNix
 
         private void UpdateSpeakersMMdevice()
         {
+            if (NSSpeakers == null)
+                return;
             foreach (NSSpeaker speaker in NSSpeakers)
             {
                 speaker.MMDeviceId = MMDeviceID;
@@ -201,7 +214,7 @@ namespace ZaldeNix
 
             speakerButton.IsDragging = false;
             speakerButton.IsMovable = false;
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
             speaker.StopLoopAudio();
         }
 
@@ -217,7 +230,7 @@ namespace ZaldeNix
 
             speakerButton.IsDragging = false;
             speakerButton.IsMovable = false;
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
             speaker.Play();
         }
 
@@ -243,7 +256,7 @@ namespace ZaldeNix
             Canvas.SetRight(speakerButton, 0);
             Canvas.SetBottom(speakerButton, 0);
 
-            speakerButton.Content = (int)speaker.DefaultRadAngle;
+            speakerButton.Content = (int)Math.Round(speaker.DefaultRadAngle * 180 / Math.PI);
 
             if (speaker.SpeakerId == ESpeakerId.k_FrontLeft20)
             {

@@ -27,8 +27,13 @@ namespace ZaldeNix
         public static readonly DependencyProperty NSSpeakersDraggableProperty =
                     DependencyProperty.Register("NSSpeakersDraggable", typeof(bool), typeof(ObnenexSettings3DSpeakersVirtual));
 
-        public static readonly DependencyProperty MMdeviceIDProperty =
-                    DependencyProperty.Register("MMdeviceID", typeof(string), typeof(ObnenexSettings3DSpeakersVirtual));
+        public static readonly DependencyProperty MMDeviceIDProperty =
+                    DependencyProperty.Register("MMDeviceID", typeof(string), typeof(ObnenexSettings3DSpeakersVirtual), new PropertyMetadata(OnMMDeviceIDChanged));
+
+        private static void OnMMDeviceIDChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((ObnenexSettings3DSpeakersVirtual)d).UpdateSpeakersMMdevice();
+        }
 
         public bool NSSpeakersDraggable
         {
@@ -70,12 +75,11 @@ namespace ZaldeNix
         {
             get
             {
-                return (string)GetValue(MMdeviceIDProperty);
+                return (string)GetValue(MMDeviceIDProperty);
             }
             set
             {
-                SetValue(MMdeviceIDProperty, value);
-                UpdateSpeakersMMdevice();
+                SetValue(MMDeviceIDProperty, value);
             }
         }
 
@@ -185,11 +189,13 @@ namespace ZaldeNix
 
                 SettingsHandler.IsMuted = false;
             }
-            catch (System.Runtime.InteropServices.COMException) { }
+            catch (System.Runtime.InteropServices.COMException) { SettingsHandler.IsMuted = false; }
         }
 
         private void UpdateSpeakersMMdevice()
         {
+            if (this.NSSpeakers == null)
+                return;
             foreach (NSSpeaker speaker in this.NSSpeakers)
             {
                 speaker.MMDeviceId = MMDeviceID;
@@ -250,11 +256,11 @@ namespace ZaldeNix
                 ObnenexSettingsSpeakerButton speakerButton = (ObnenexSettingsSpeakerButton)sender;
                 NSSpeaker speaker = getSpeakerFromButton(speakerButton);
 
+                speakerButton.IsDragging = true;
                 Thread mouseDownThread = new Thread(delegate()
                 {
                     if (this != null)
                     {
-                        speakerButton.IsDragging = true;
                         Thread.Sleep(120);
                         this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() =>
                         {
@@ -279,7 +285,7 @@ namespace ZaldeNix
 
             speakerButton.IsDragging = false;
             speakerButton.IsMovable = false;
-            System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+            System.Windows.Input.Mouse.OverrideCursor = null;
             speaker.StopLoopAudio();
         }
 
@@ -295,7 +301,7 @@ namespace ZaldeNix
 
             speakerButton.IsDragging = false;
             speakerButton.IsMovable = false;
-            System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+            System.Windows.Input.Mouse.OverrideCursor = null;
             speaker.Play();
         }
 
@@ -341,7 +347,7 @@ namespace ZaldeNix
             Canvas.SetRight(speakerButton, 0);
             Canvas.SetBottom(speakerButton, 0);
 
-            speakerButton.Content = (int)speaker.NSRadAngle;
+            speakerButton.Content = (int)Math.Round(speaker.NSRadAngle * 180 / Math.PI);
         }
 
         private void PlaySpeakerDemoSound(ENahimicSetting eAudioChannelSetting)
@@ -409,8 +415,8 @@ namespace ZaldeNix
                 float DefaultValueTrait;
 
                 ENahimicSetting eAudioSetting = new ENahimicSetting();
-                MaxValueTrait = 0;
-                MinValueTrait = 0;
+                MaxValueTrait = 180;
+                MinValueTrait = -180;
                 DefaultValueTrait = 0;
 
                 foreach (INSSetting setting in SettingsHandler.NSSettingList)
@@ -423,8 +429,8 @@ namespace ZaldeNix
                 }
 
                 double radAngle = ComputeMouseAngle();
-                radAngle = Math.Min(radAngle, MaxValueTrait);
-                radAngle = Math.Max(radAngle, MinValueTrait);
+                radAngle = Math.Min(radAngle, MaxValueTrait * Math.PI / 180);
+                radAngle = Math.Max(radAngle, MinValueTrait * Math.PI / 180);
                
                 speakerButton.Speaker.NSRadAngle = radAngle;
                 UpdateSpeakerAngle(speakerButton.Speaker);
@@ -443,7 +449,7 @@ namespace ZaldeNix
                             UpdateSpeakerAngle(PART_NSSpeakerFL71.Speaker);
                             break;
                         case "PART_NSSpeakerFC71":
-                            PART_NSSpeakerFC71.Speaker.NSRadAngle = -radAngle;
+                            PART_NSSpeakerFC71.Speaker.NSRadAngle = radAngle;
                             UpdateSpeakerAngle(PART_NSSpeakerFC71.Speaker);
                             break;
                         case "PART_NSSpeakerRL71":

@@ -66,11 +66,12 @@ namespace ZaldeNix
 
         private void ObnenexSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            PART_ObnenexSettings3DSpkPosComboBox.SelectionChanged -= PART_ObnenexSettings3DSpkPosComboBox_SelectionChanged;
             lock (this)
             {
             if (_delayedNotifyTimer != null)
             {
-                _delayedNotifyTimer.Change(0, Timeout.Infinite);
+                _delayedNotifyTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 _delayedNotifyTimer.Dispose();
                 _delayedNotifyTimer = null;
             }

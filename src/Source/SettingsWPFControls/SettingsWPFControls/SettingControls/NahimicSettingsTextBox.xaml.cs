@@ -154,11 +154,15 @@ namespace ZaldeNix
         {
             if (!IsSettingValid) return;
 
+            PART_SetButton.Click -= PART_SetButton_Click;
             PART_SetButton.Click += PART_SetButton_Click;
+            PART_ResetButton.Click -= PART_ResetButton_Click;
             PART_ResetButton.Click += PART_ResetButton_Click;
+            PART_NSTextBox.TextChanged -= NSTextBox_TextChanged;
             PART_NSTextBox.TextChanged += NSTextBox_TextChanged;
 
-            _validationNotifier = new TextBox_ValidationNotifier(PART_NSTextBox);
+            if (_validationNotifier == null)
+                _validationNotifier = new TextBox_ValidationNotifier(PART_NSTextBox);
 
             Init();
 
@@ -298,7 +302,7 @@ namespace ZaldeNix
             try
             {
                     SetValueToNS(e);
-                    ValueState = TextBoxValueState.ValueState_Valid;
+                    SetTextBlockColor();
 
                     GetValueFromNS();
 
@@ -477,7 +481,7 @@ namespace ZaldeNix
                         }
                         catch (Exception error)
                         {
-                            PART_NSTextBox.Text = fVal.ToString();
+                            PART_NSTextBox.Text = fVal.ToString(CultureInfo.InvariantCulture);
                             if (error is FormatException || error is OverflowException)
                             {
                                 MessageBox.Show("Invalid Value (" + error.Message + ") !");
@@ -689,7 +693,7 @@ namespace ZaldeNix
                         float fMax;
                         SettingsHandler.NSSetting.GetFloatTraits(out fDefault, out fMin, out fMax);
                         
-                        if (PART_NSTextBox.Text == fVal.ToString())
+                        if (PART_NSTextBox.Text == fVal.ToString(CultureInfo.InvariantCulture))
                         {
                             if (fVal == fDefault)
                             {
@@ -861,7 +865,10 @@ namespace ZaldeNix
             if (e.Key == System.Windows.Input.Key.Return)
             {
                 SendValidatedEvent();
+                _textBox.LostKeyboardFocus -= TextBox_LostKeyboardFocus;
                 System.Windows.Input.Keyboard.ClearFocus();
+                _textBox.LostKeyboardFocus += TextBox_LostKeyboardFocus;
+                UnregisterWindowMouseEvent();
             }
         }
 
