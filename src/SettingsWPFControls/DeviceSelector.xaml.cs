@@ -20,7 +20,7 @@ namespace ZaldeNix
         private NSDevice _currentNSDevice = null;
 
         public static readonly DependencyProperty FormfactorProperty =
-            DependencyProperty.Register("FormFactor", typeof(NahimicSettingsControlExpertLib.EObnenexFormFactorOverride), typeof(DeviceSelector), new PropertyMetadata(NahimicSettingsControlExpertLib.EObnenexFormFactorOverride.eFormFactorOverride_Unknown, DeviceSelector.OnFormFactorChanged));
+            DependencyProperty.Register("FormFactor", typeof(NahimicSettingsControlExpertLib.ENahimicFormFactorOverride), typeof(DeviceSelector), new PropertyMetadata(NahimicSettingsControlExpertLib.ENahimicFormFactorOverride.eFormFactorOverride_Unknown, DeviceSelector.OnFormFactorChanged));
 
         private static void OnFormFactorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -29,9 +29,9 @@ namespace ZaldeNix
             deviceSelector.UpdateDeviceList();
         }
 
-        public NahimicSettingsControlExpertLib.EObnenexFormFactorOverride FormFactor
+        public NahimicSettingsControlExpertLib.ENahimicFormFactorOverride FormFactor
         {
-            get { return (NahimicSettingsControlExpertLib.EObnenexFormFactorOverride)GetValue(FormfactorProperty); }
+            get { return (NahimicSettingsControlExpertLib.ENahimicFormFactorOverride)GetValue(FormfactorProperty); }
             set { SetValue(FormfactorProperty, value); }
         }
 
@@ -100,7 +100,7 @@ namespace ZaldeNix
             int nCount;
             int nIndex;
             NahimicSettingsControlExpertLib.INSDevice nSDevice = null;
-            NahimicSettingsControlExpertLib.EObnenexFormFactorOverride formFactor = default(NahimicSettingsControlExpertLib.EObnenexFormFactorOverride);
+            NahimicSettingsControlExpertLib.ENahimicFormFactorOverride formFactor = default(NahimicSettingsControlExpertLib.ENahimicFormFactorOverride);
             if (_devices != null)
             {
                 _devices.Clear();
@@ -110,7 +110,7 @@ namespace ZaldeNix
             for (nIndex = 0; nIndex < nCount; nIndex++)
             {
                 ((INSControlExpert)NahimicSettingsControlExpert.s_NahimicSettings).GetDevice(nIndex, ref nSDevice);
-                if (this.FormFactor == NahimicSettingsControlExpertLib.EObnenexFormFactorOverride.eFormFactorOverride_Unknown)
+                if (this.FormFactor == NahimicSettingsControlExpertLib.ENahimicFormFactorOverride.eFormFactorOverride_Unknown)
                 {
                     this._devices.Add(new NSDevice(nSDevice));
                 }

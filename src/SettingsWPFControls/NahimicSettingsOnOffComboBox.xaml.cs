@@ -8,20 +8,20 @@ namespace ZaldeNix
     [TemplatePart(Name = "PART_ComboBox", Type = typeof(ComboBox))]
     [TemplatePart(Name = "PART_ComboBoxItem_On", Type = typeof(ComboBoxItem))]
     [TemplatePart(Name = "PART_ComboBoxItem_Off", Type = typeof(ComboBoxItem))]
-    public partial class ObnenexSettingsOnOffComboBox : SettingsUserControl
+    public partial class NahimicSettingsOnOffComboBox : SettingsUserControl
     {
-        public ObnenexSettingsOnOffComboBox()
+        public NahimicSettingsOnOffComboBox()
         {
             InitializeComponent();
         }
 
-        public ObnenexSettingsOnOffComboBox(bool bExpertMode)
+        public NahimicSettingsOnOffComboBox(bool bExpertMode)
             : base(bExpertMode)
         {
             InitializeComponent();
         }
 
-        public static readonly DependencyProperty StateProperty = DependencyProperty.Register("State", typeof(bool), typeof(ObnenexSettingsOnOffComboBox));
+        public static readonly DependencyProperty StateProperty = DependencyProperty.Register("State", typeof(bool), typeof(NahimicSettingsOnOffComboBox));
         public bool State
         {
             get

@@ -11,7 +11,7 @@ namespace ZaldeNix
         public static readonly Guid DefaultProfileId = new NSProfile().ID;
 
         private static readonly NahimicSettingsObserverHandler s_ObserverHandler = new NahimicSettingsObserverHandler();
-        private static readonly ObnenexSettingsObserverHandlerExpert s_ObserverHandlerExpert = new ObnenexSettingsObserverHandlerExpert();
+        private static readonly NahimicSettingsObserverHandlerExpert s_ObserverHandlerExpert = new NahimicSettingsObserverHandlerExpert();
 
         private readonly bool m_bExpertMode;
         private readonly Action<ENahimicSetting> m_Notify;

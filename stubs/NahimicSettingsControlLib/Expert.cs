@@ -7,7 +7,7 @@ using NahimicSettingsControlLib;
 
 namespace NahimicSettingsControlExpertLib
 {
-    public enum EObnenexFormFactorOverride
+    public enum ENahimicFormFactorOverride
     {
         eFormFactorOverride_Unknown,
         eFormFactorOverride_Headphones,
@@ -22,7 +22,7 @@ namespace NahimicSettingsControlExpertLib
     {
         void GetId(out Guid id);
         void GetHWID(out string hwid);
-        void GetFormFactor(out EObnenexFormFactorOverride formFactor);
+        void GetFormFactor(out ENahimicFormFactorOverride formFactor);
         void OpenStore(out INSStore store);
     }
 
@@ -47,8 +47,8 @@ namespace NahimicSettingsControlExpertLib
 
         public NSControlExpert()
         {
-            m_Devices.Add(new Device(this, "SWD\\NAHIMIC\\HEADPHONES", EObnenexFormFactorOverride.eFormFactorOverride_Headphones));
-            m_Devices.Add(new Device(this, "SWD\\NAHIMIC\\SPEAKERS", EObnenexFormFactorOverride.eFormFactorOverride_Speakers));
+            m_Devices.Add(new Device(this, "SWD\\NAHIMIC\\HEADPHONES", ENahimicFormFactorOverride.eFormFactorOverride_Headphones));
+            m_Devices.Add(new Device(this, "SWD\\NAHIMIC\\SPEAKERS", ENahimicFormFactorOverride.eFormFactorOverride_Speakers));
         }
 
         public void GetDeviceCount(out int count) { count = m_Devices.Count; }
@@ -89,10 +89,10 @@ namespace NahimicSettingsControlExpertLib
     {
         public readonly Guid Id = Guid.NewGuid();
         private readonly string m_HWID;
-        private readonly EObnenexFormFactorOverride m_FormFactor;
+        private readonly ENahimicFormFactorOverride m_FormFactor;
         private readonly Store m_Store;
 
-        public Device(NSControlExpert control, string hwid, EObnenexFormFactorOverride formFactor)
+        public Device(NSControlExpert control, string hwid, ENahimicFormFactorOverride formFactor)
         {
             m_HWID = hwid;
             m_FormFactor = formFactor;
@@ -101,7 +101,7 @@ namespace NahimicSettingsControlExpertLib
 
         public void GetId(out Guid id) { id = Id; }
         public void GetHWID(out string hwid) { hwid = m_HWID; }
-        public void GetFormFactor(out EObnenexFormFactorOverride formFactor) { formFactor = m_FormFactor; }
+        public void GetFormFactor(out ENahimicFormFactorOverride formFactor) { formFactor = m_FormFactor; }
         public void OpenStore(out INSStore store) { store = m_Store; }
     }
 }

@@ -84,7 +84,7 @@ namespace ZaldeNix.Tests
         [Fact]
         public void ExpertHandlerHandsOnADeviceChangeWithTheDeviceId()
         {
-            var handler = new ObnenexSettingsObserverHandlerExpert();
+            var handler = new NahimicSettingsObserverHandlerExpert();
             var observer = new Observer();
             handler.Subscribe(observer);
 

@@ -6,7 +6,7 @@ namespace ZaldeNix.Tests
 {
     public class SpeakerTests
     {
-        // The eight speaker angles, as ObnenexSettings3DSpkPosComboBox lists them.
+        // The eight speaker angles, as NahimicSettings3DSpkPosComboBox lists them.
         private static readonly ENahimicSetting[] Angles =
         {
             ENahimicSetting.NS_SETTING_SPEAKERPOSFL, ENahimicSetting.NS_SETTING_SPEAKERPOSFR,
@@ -46,13 +46,13 @@ namespace ZaldeNix.Tests
         public void DefaultsGiveEachSpeakerItsAngleSettingAndMask()
         {
             Assert.Equal(-Math.PI / 2, ESpeakersDeflautValues.GetDefaultRadAngle(ESpeakerId.k_SideRight71), 12);
-            Assert.Equal(ENahimicSetting.NS_SETTING_SPEAKERPOSSR, ESpeakersDeflautValues.GetEObnenexSetting(ESpeakerId.k_SideRight71));
+            Assert.Equal(ENahimicSetting.NS_SETTING_SPEAKERPOSSR, ESpeakersDeflautValues.GetENahimicSetting(ESpeakerId.k_SideRight71));
             Assert.Equal(EAudioMask.k_7POINT1, ESpeakersDeflautValues.GetEAudioMask(ESpeakerId.k_SideRight71));
-            Assert.Equal(ENahimicSetting.NS_SETTING_SPEAKERPOSRL, ESpeakersDeflautValues.GetEObnenexSetting(ESpeakerId.k_RearLeft40));
+            Assert.Equal(ENahimicSetting.NS_SETTING_SPEAKERPOSRL, ESpeakersDeflautValues.GetENahimicSetting(ESpeakerId.k_RearLeft40));
             Assert.Equal(EAudioMask.k_QUADRI, ESpeakersDeflautValues.GetEAudioMask(ESpeakerId.k_RearLeft40));
 
             Assert.Throws<Exception>(() => ESpeakersDeflautValues.GetDefaultRadAngle((ESpeakerId)99));
-            Assert.Throws<Exception>(() => ESpeakersDeflautValues.GetEObnenexSetting((ESpeakerId)99));
+            Assert.Throws<Exception>(() => ESpeakersDeflautValues.GetENahimicSetting((ESpeakerId)99));
             Assert.Throws<Exception>(() => ESpeakersDeflautValues.GetEAudioMask((ESpeakerId)99));
         }
 

@@ -71,7 +71,7 @@ public static class ESpeakersDeflautValues
         return GetDefaultAngle(speakerId) * (Math.PI / 180.0);
     }
 
-    public static ENahimicSetting GetEObnenexSetting(ESpeakerId speakerId)
+    public static ENahimicSetting GetENahimicSetting(ESpeakerId speakerId)
     {
         switch (speakerId)
         {
@@ -162,7 +162,7 @@ public class NSSpeaker
         get => speakerId;
         set
         {
-            nsAudioChannelSetting = ESpeakersDeflautValues.GetEObnenexSetting(value);
+            nsAudioChannelSetting = ESpeakersDeflautValues.GetENahimicSetting(value);
             defRadAngle = ESpeakersDeflautValues.GetDefaultRadAngle(value);
             audioMask = ESpeakersDeflautValues.GetEAudioMask(value);
             speakerId = value;
@@ -183,7 +183,7 @@ public class NSSpeaker
 
     public string? MMDeviceId { get; set; }
 
-    public ObnenexSettingsSpeakerButton? NSSpeakerButton { get; set; }
+    public NahimicSettingsSpeakerButton? NSSpeakerButton { get; set; }
 
     public object? NSSpkTooltip { get; set; }
 
@@ -292,7 +292,7 @@ public class NSSpeaker
 }
 
 
-public class ObnenexSettingsSpeakerButton : Button
+public class NahimicSettingsSpeakerButton : Button
 {
     public static readonly DependencyProperty IsPlayingProperty;
     public NSSpeaker? Speaker { get; set; }
@@ -303,12 +303,12 @@ public class ObnenexSettingsSpeakerButton : Button
         set => SetValue(IsPlayingProperty, value);
     }
 
-    static ObnenexSettingsSpeakerButton()
+    static NahimicSettingsSpeakerButton()
     {
-        IsPlayingProperty = DependencyProperty.Register("IsPlaying", typeof(bool), typeof(ObnenexSettingsSpeakerButton));
+        IsPlayingProperty = DependencyProperty.Register("IsPlaying", typeof(bool), typeof(NahimicSettingsSpeakerButton));
     }
 
-    public ObnenexSettingsSpeakerButton()
+    public NahimicSettingsSpeakerButton()
     {
         IsPlaying = false;
         MouseDown += SpeakerMouseDown;

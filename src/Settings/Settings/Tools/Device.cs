@@ -25,11 +25,11 @@ namespace ZaldeNix
             }
         }
 
-        public EObnenexFormFactorOverride ENSFormFactor
+        public ENahimicFormFactorOverride ENSFormFactor
         {
             get
             {
-                EObnenexFormFactorOverride formFactor;
+                ENahimicFormFactorOverride formFactor;
                 INSDevice.GetFormFactor(out formFactor);
                 return formFactor;
             }

@@ -5,14 +5,14 @@ using NahimicSettingsControlLib;
 
 namespace ZaldeNix
 {
-    public class ObnenexSettingsObserverHandlerExpert : INSExpertNotificationClient, IDisposable
+    public class NahimicSettingsObserverHandlerExpert : INSExpertNotificationClient, IDisposable
     {
-        public ObnenexSettingsObserverHandlerExpert()
+        public NahimicSettingsObserverHandlerExpert()
         {
             m_Observers = new List<INahimicSettingsObserverExpert>();
         }
 
-		~ObnenexSettingsObserverHandlerExpert()
+		~NahimicSettingsObserverHandlerExpert()
         {
             Dispose(false);
         }

@@ -11,13 +11,13 @@ using System.Windows.Media;
 namespace ZaldeNix
 {
     [TemplatePart(Name = "PART_NS3DCanvas", Type = typeof(Canvas))]
-    [TemplatePart(Name = "PART_NSSpeakerFL", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerFR", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerFC", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerRL", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerRR", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerSL", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerSR", Type = typeof(ObnenexSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerFL", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerFR", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerFC", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerRL", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerRR", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerSL", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerSR", Type = typeof(NahimicSettingsSpeakerButton))]
     public partial class NahimicSettings3DSpeakersReal : SettingsUserControl
     {
 
@@ -42,7 +42,7 @@ namespace ZaldeNix
                 return;
             foreach (NSSpeaker speaker in NSSpeakers)
             {
-                ObnenexSettingsSpeakerButton speakerButton = speaker.NSSpeakerButton;
+                NahimicSettingsSpeakerButton speakerButton = speaker.NSSpeakerButton;
                 if (speakerButton != null)
                 {
                     if (value == speaker.NSAudioMask)
@@ -158,7 +158,7 @@ namespace ZaldeNix
                 foreach (NSSpeaker speaker in NSSpeakers)
                 {
 
-                    ObnenexSettingsSpeakerButton speakerButton = getButtonFromSpeaker(speaker);
+                    NahimicSettingsSpeakerButton speakerButton = getButtonFromSpeaker(speaker);
                     speaker.NSSpeakerButton = speakerButton;
                     speakerButton.Speaker = speaker;
                     speakerButton.Click += NSSpeaker_Click;
@@ -196,7 +196,7 @@ namespace ZaldeNix
         {
             foreach (NSSpeaker speaker in NSSpeakers)
             {
-                ObnenexSettingsSpeakerButton speakerButton = getButtonFromSpeaker(speaker);
+                NahimicSettingsSpeakerButton speakerButton = getButtonFromSpeaker(speaker);
                 speakerButton.Click -= NSSpeaker_Click;
                 speakerButton.PreviewMouseDown -= NSSpeaker_MouseDown;
                 speakerButton.PreviewMouseUp -= NSSpeaker_MouseUp;
@@ -209,7 +209,7 @@ namespace ZaldeNix
         }
         void NSSpeaker_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            ObnenexSettingsSpeakerButton speakerButton = (ObnenexSettingsSpeakerButton)sender;
+            NahimicSettingsSpeakerButton speakerButton = (NahimicSettingsSpeakerButton)sender;
             NSSpeaker speaker = getSpeakerFromButton(speakerButton);
 
             speakerButton.IsDragging = false;
@@ -225,7 +225,7 @@ namespace ZaldeNix
             {
                 return;
             }
-            ObnenexSettingsSpeakerButton speakerButton = (ObnenexSettingsSpeakerButton)sender;
+            NahimicSettingsSpeakerButton speakerButton = (NahimicSettingsSpeakerButton)sender;
             NSSpeaker speaker = getSpeakerFromButton(speakerButton);
 
             speakerButton.IsDragging = false;
@@ -237,7 +237,7 @@ namespace ZaldeNix
         private void UpdateSpeakerAngle(NSSpeaker speaker)
         {
             double speakerAngle = speaker.DefaultRadAngle;
-            ObnenexSettingsSpeakerButton speakerButton = speaker.NSSpeakerButton;
+            NahimicSettingsSpeakerButton speakerButton = speaker.NSSpeakerButton;
             speakerAngle = -speakerAngle;
             speakerAngle -= Math.PI / 2;
             double lAngle = speakerAngle * (180 / Math.PI) + 180;
@@ -284,9 +284,9 @@ namespace ZaldeNix
             }
         }
 
-        private ObnenexSettingsSpeakerButton getButtonFromSpeaker(NSSpeaker speaker)
+        private NahimicSettingsSpeakerButton getButtonFromSpeaker(NSSpeaker speaker)
         {
-            ObnenexSettingsSpeakerButton speakerButton = null;
+            NahimicSettingsSpeakerButton speakerButton = null;
             switch (speaker.SpeakerId)
             {
                 case ESpeakerId.k_FrontLeft20:
@@ -356,7 +356,7 @@ namespace ZaldeNix
             return speakerButton;
         }
 
-        private NSSpeaker getSpeakerFromButton(ObnenexSettingsSpeakerButton speakerButton)
+        private NSSpeaker getSpeakerFromButton(NahimicSettingsSpeakerButton speakerButton)
         {
             foreach (NSSpeaker speaker in NSSpeakers)
             {
@@ -380,109 +380,109 @@ namespace ZaldeNix
 
             PART_NS3DCanvas_TC = null;
 
-            ObnenexSettingsSpeakerButton speakerButton = this.GetTemplateChild("PART_NSSpeakerFL71") as ObnenexSettingsSpeakerButton;
+            NahimicSettingsSpeakerButton speakerButton = this.GetTemplateChild("PART_NSSpeakerFL71") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerFL71 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerFR71") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerFR71") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerFR71 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerFC71") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerFC71") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerFC71 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerRL71") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerRL71") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerRL71 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerRR71") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerRR71") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerRR71 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerSL71") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerSL71") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerSL71 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerSR71") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerSR71") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerSR71 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerFL51") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerFL51") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerFL51 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerFR51") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerFR51") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerFR51 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerFC51") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerFC51") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerFC51 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerRL51") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerRL51") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerRL51 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerRR51") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerRR51") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerRR51 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerFL40") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerFL40") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerFL40 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerFR40") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerFR40") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerFR40 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerRL40") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerRL40") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerRL40 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerRR40") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerRR40") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerRR40 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerFL20") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerFL20") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerFL20 = speakerButton;
             }
 
-            speakerButton = this.GetTemplateChild("PART_NSSpeakerFR20") as ObnenexSettingsSpeakerButton;
+            speakerButton = this.GetTemplateChild("PART_NSSpeakerFR20") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
             {
                 PART_NSSpeakerFR20 = speakerButton;

@@ -9,30 +9,30 @@ using System.Threading;
 namespace ZaldeNix
 {
     [TemplatePart(Name = "PART_NS3DCanvas", Type = typeof(Canvas))]
-    [TemplatePart(Name = "PART_NSSpeakerFL", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerFR", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerFC", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerRL", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerRR", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerSL", Type = typeof(ObnenexSettingsSpeakerButton))]
-    [TemplatePart(Name = "PART_NSSpeakerSR", Type = typeof(ObnenexSettingsSpeakerButton))]
-    public partial class ObnenexSettings3DSpeakersVirtual : SettingsUserControl
+    [TemplatePart(Name = "PART_NSSpeakerFL", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerFR", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerFC", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerRL", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerRR", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerSL", Type = typeof(NahimicSettingsSpeakerButton))]
+    [TemplatePart(Name = "PART_NSSpeakerSR", Type = typeof(NahimicSettingsSpeakerButton))]
+    public partial class NahimicSettings3DSpeakersVirtual : SettingsUserControl
     {
         public static readonly DependencyProperty NSSpeakersProperty = 
-            DependencyProperty.Register("NSSpeakers", typeof(NSSpeakerList), typeof(ObnenexSettings3DSpeakersVirtual));
+            DependencyProperty.Register("NSSpeakers", typeof(NSSpeakerList), typeof(NahimicSettings3DSpeakersVirtual));
 
         public static readonly DependencyProperty NSSpeakersRadiusProperty =
-            DependencyProperty.Register("NSSpeakersRadius", typeof(double), typeof(ObnenexSettings3DSpeakersVirtual));
+            DependencyProperty.Register("NSSpeakersRadius", typeof(double), typeof(NahimicSettings3DSpeakersVirtual));
 
         public static readonly DependencyProperty NSSpeakersDraggableProperty =
-                    DependencyProperty.Register("NSSpeakersDraggable", typeof(bool), typeof(ObnenexSettings3DSpeakersVirtual));
+                    DependencyProperty.Register("NSSpeakersDraggable", typeof(bool), typeof(NahimicSettings3DSpeakersVirtual));
 
         public static readonly DependencyProperty MMDeviceIDProperty =
-                    DependencyProperty.Register("MMDeviceID", typeof(string), typeof(ObnenexSettings3DSpeakersVirtual), new PropertyMetadata(OnMMDeviceIDChanged));
+                    DependencyProperty.Register("MMDeviceID", typeof(string), typeof(NahimicSettings3DSpeakersVirtual), new PropertyMetadata(OnMMDeviceIDChanged));
 
         private static void OnMMDeviceIDChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((ObnenexSettings3DSpeakersVirtual)d).UpdateSpeakersMMdevice();
+            ((NahimicSettings3DSpeakersVirtual)d).UpdateSpeakersMMdevice();
         }
 
         public bool NSSpeakersDraggable
@@ -89,7 +89,7 @@ namespace ZaldeNix
         private bool IsTemplateApplied;
         private static int tickCount = 0;
 
-        public ObnenexSettings3DSpeakersVirtual()
+        public NahimicSettings3DSpeakersVirtual()
              : base()
         {
             InitializeComponent();
@@ -105,7 +105,7 @@ namespace ZaldeNix
                                                         };
         }
 
-        private void ObnenexSettingsBaseControl_Loaded(object sender, RoutedEventArgs e)
+        private void NahimicSettingsBaseControl_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -156,7 +156,7 @@ namespace ZaldeNix
                 foreach (NSSpeaker speaker in this.NSSpeakers)
                 {
                     // Get the speaker control attached to the speaker
-                    ObnenexSettingsSpeakerButton speakerButton = getButtonFromSpeaker(speaker);
+                    NahimicSettingsSpeakerButton speakerButton = getButtonFromSpeaker(speaker);
                     speaker.NSSpeakerButton = speakerButton;
                     speakerButton.Speaker = speaker;
 
@@ -202,13 +202,13 @@ namespace ZaldeNix
             }
         }
 
-        private void ObnenexSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
+        private void NahimicSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
         {
             // Remove the mouse events
             foreach (NSSpeaker speaker in this.NSSpeakers)
             {
                 // Get the speaker control attached to the speaker
-                ObnenexSettingsSpeakerButton speakerButton = getButtonFromSpeaker(speaker);
+                NahimicSettingsSpeakerButton speakerButton = getButtonFromSpeaker(speaker);
 
                 speakerButton.Click -= new RoutedEventHandler(NSSpeaker_Click);
                 speakerButton.PreviewMouseDown -= new System.Windows.Input.MouseButtonEventHandler(NSSpeaker_MouseDown);
@@ -253,7 +253,7 @@ namespace ZaldeNix
         {
             if (NSSpeakersDraggable)
             {
-                ObnenexSettingsSpeakerButton speakerButton = (ObnenexSettingsSpeakerButton)sender;
+                NahimicSettingsSpeakerButton speakerButton = (NahimicSettingsSpeakerButton)sender;
                 NSSpeaker speaker = getSpeakerFromButton(speakerButton);
 
                 speakerButton.IsDragging = true;
@@ -280,7 +280,7 @@ namespace ZaldeNix
 
         private void NSSpeaker_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            ObnenexSettingsSpeakerButton speakerButton = (ObnenexSettingsSpeakerButton)sender;
+            NahimicSettingsSpeakerButton speakerButton = (NahimicSettingsSpeakerButton)sender;
             NSSpeaker speaker = getSpeakerFromButton(speakerButton);
 
             speakerButton.IsDragging = false;
@@ -296,7 +296,7 @@ namespace ZaldeNix
             if ((Environment.TickCount - tickCount) > 400)
                 return;
 
-            ObnenexSettingsSpeakerButton speakerButton = (ObnenexSettingsSpeakerButton)sender;
+            NahimicSettingsSpeakerButton speakerButton = (NahimicSettingsSpeakerButton)sender;
             NSSpeaker speaker = getSpeakerFromButton(speakerButton);
 
             speakerButton.IsDragging = false;
@@ -309,7 +309,7 @@ namespace ZaldeNix
         {
             double radAngle = speaker.NSRadAngle;
 
-            // Update the Obnenex Settings
+            // Update the Nahimic Settings
             foreach (INSSetting setting in SettingsHandler.NSSettingList)
             {
                 ENahimicSetting eAudioSetting = new ENahimicSetting();
@@ -329,7 +329,7 @@ namespace ZaldeNix
             }
 
             // Update the UI
-            ObnenexSettingsSpeakerButton speakerButton = speaker.NSSpeakerButton;
+            NahimicSettingsSpeakerButton speakerButton = speaker.NSSpeakerButton;
             radAngle = -radAngle;
             radAngle -= Math.PI / 2;
             double degAngle = radAngle * 180 / Math.PI + 180;
@@ -361,9 +361,9 @@ namespace ZaldeNix
             }
         }
 
-        private ObnenexSettingsSpeakerButton getButtonFromSpeaker(NSSpeaker speaker)
+        private NahimicSettingsSpeakerButton getButtonFromSpeaker(NSSpeaker speaker)
         {
-            ObnenexSettingsSpeakerButton speakerButton = null;
+            NahimicSettingsSpeakerButton speakerButton = null;
             switch (speaker.SpeakerId)
             {
                 case ESpeakerId.k_FrontLeft71:
@@ -395,7 +395,7 @@ namespace ZaldeNix
             return speakerButton;
         }
 
-        private NSSpeaker getSpeakerFromButton(ObnenexSettingsSpeakerButton speakerButton)
+        private NSSpeaker getSpeakerFromButton(NahimicSettingsSpeakerButton speakerButton)
         {
             foreach (NSSpeaker speaker in NSSpeakers)
             {
@@ -407,7 +407,7 @@ namespace ZaldeNix
 
         private void NSSpeaker_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            ObnenexSettingsSpeakerButton speakerButton = (ObnenexSettingsSpeakerButton)sender;
+            NahimicSettingsSpeakerButton speakerButton = (NahimicSettingsSpeakerButton)sender;
             if (speakerButton.IsMovable) // Check if speaker is drag & move
             {
                 float MaxValueTrait;
@@ -499,31 +499,31 @@ namespace ZaldeNix
 
             canvas = null;
 
-            ObnenexSettingsSpeakerButton button = this.GetTemplateChild("PART_NSSpeakerFL71") as ObnenexSettingsSpeakerButton;
+            NahimicSettingsSpeakerButton button = this.GetTemplateChild("PART_NSSpeakerFL71") as NahimicSettingsSpeakerButton;
             if (button != null)
                 PART_NSSpeakerFL71 = button;
 
-            button = this.GetTemplateChild("PART_NSSpeakerFR71") as ObnenexSettingsSpeakerButton;
+            button = this.GetTemplateChild("PART_NSSpeakerFR71") as NahimicSettingsSpeakerButton;
             if (button != null)
                 PART_NSSpeakerFR71 = button;
 
-            button = this.GetTemplateChild("PART_NSSpeakerFC71") as ObnenexSettingsSpeakerButton;
+            button = this.GetTemplateChild("PART_NSSpeakerFC71") as NahimicSettingsSpeakerButton;
             if (button != null)
                 PART_NSSpeakerFC71 = button;
 
-            button = this.GetTemplateChild("PART_NSSpeakerRL71") as ObnenexSettingsSpeakerButton;
+            button = this.GetTemplateChild("PART_NSSpeakerRL71") as NahimicSettingsSpeakerButton;
             if (button != null)
                 PART_NSSpeakerRL71 = button;
 
-            button = this.GetTemplateChild("PART_NSSpeakerRR71") as ObnenexSettingsSpeakerButton;
+            button = this.GetTemplateChild("PART_NSSpeakerRR71") as NahimicSettingsSpeakerButton;
             if (button != null)
                 PART_NSSpeakerRR71 = button;
 
-            button = this.GetTemplateChild("PART_NSSpeakerSL71") as ObnenexSettingsSpeakerButton;
+            button = this.GetTemplateChild("PART_NSSpeakerSL71") as NahimicSettingsSpeakerButton;
             if (button != null)
                 PART_NSSpeakerSL71 = button;
 
-            button = this.GetTemplateChild("PART_NSSpeakerSR71") as ObnenexSettingsSpeakerButton;
+            button = this.GetTemplateChild("PART_NSSpeakerSR71") as NahimicSettingsSpeakerButton;
             if (button != null)
                 PART_NSSpeakerSR71 = button;
 

@@ -11,10 +11,10 @@ using System.Windows.Threading;
 
 namespace ZaldeNix
 {
-    [TemplatePart(Name = "PART_ObnenexSettings3DSpkPosComboBox", Type = typeof(ComboBox))]
-    public partial class ObnenexSettings3DSpkPosComboBox : SettingsUserControl
+    [TemplatePart(Name = "PART_NahimicSettings3DSpkPosComboBox", Type = typeof(ComboBox))]
+    public partial class NahimicSettings3DSpkPosComboBox : SettingsUserControl
     {
-        public ObnenexSettings3DSpkPosComboBox()
+        public NahimicSettings3DSpkPosComboBox()
              : base()
         {
             InitializeComponent();
@@ -39,12 +39,12 @@ namespace ZaldeNix
 
         private Timer _delayedNotifyTimer;
 
-        private void ObnenexSettingsBaseControl_Loaded(object sender, RoutedEventArgs e)
+        private void NahimicSettingsBaseControl_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
-                PART_ObnenexSettings3DSpkPosComboBox.ItemsSource = ns3DSpkPosList;
-                PART_ObnenexSettings3DSpkPosComboBox.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(PART_ObnenexSettings3DSpkPosComboBox_SelectionChanged);
+                PART_NahimicSettings3DSpkPosComboBox.ItemsSource = ns3DSpkPosList;
+                PART_NahimicSettings3DSpkPosComboBox.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(PART_NahimicSettings3DSpkPosComboBox_SelectionChanged);
                 UpdateComboBox();
             }
             catch (System.Runtime.InteropServices.COMException comErr)
@@ -55,7 +55,7 @@ namespace ZaldeNix
 
         public event EventHandler SelectionChanged;
 
-        void PART_ObnenexSettings3DSpkPosComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        void PART_NahimicSettings3DSpkPosComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             UpdateNS3DSpkPos();
             if (SelectionChanged != null)
@@ -64,9 +64,9 @@ namespace ZaldeNix
             }
         }
 
-        private void ObnenexSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
+        private void NahimicSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            PART_ObnenexSettings3DSpkPosComboBox.SelectionChanged -= PART_ObnenexSettings3DSpkPosComboBox_SelectionChanged;
+            PART_NahimicSettings3DSpkPosComboBox.SelectionChanged -= PART_NahimicSettings3DSpkPosComboBox_SelectionChanged;
             lock (this)
             {
             if (_delayedNotifyTimer != null)
@@ -84,7 +84,7 @@ namespace ZaldeNix
             {
                 return;
             }
-            NS3DSpkPos selItem = (NS3DSpkPos)PART_ObnenexSettings3DSpkPosComboBox.SelectedItem;
+            NS3DSpkPos selItem = (NS3DSpkPos)PART_NahimicSettings3DSpkPosComboBox.SelectedItem;
             if (selItem == null)
             {
                 return;
@@ -106,13 +106,13 @@ namespace ZaldeNix
                     {
                         if( ns3DSpkPos.IsNS3DSpkPosSelected(SettingsHandler))
                         {
-                            PART_ObnenexSettings3DSpkPosComboBox.SelectedItem = ns3DSpkPos;
+                            PART_NahimicSettings3DSpkPosComboBox.SelectedItem = ns3DSpkPos;
                             allMatch = false;
                         }
                     }
                     if( allMatch)
                     {
-                        PART_ObnenexSettings3DSpkPosComboBox.SelectedItem = null;
+                        PART_NahimicSettings3DSpkPosComboBox.SelectedItem = null;
                     }
                     SettingsHandler.IsMuted = false;
                 }));
@@ -142,9 +142,9 @@ namespace ZaldeNix
         {
             base.OnApplyTemplate();
 
-            ComboBox comboBox = this.GetTemplateChild("PART_ObnenexSettings3DSpkPosComboBox") as ComboBox;
+            ComboBox comboBox = this.GetTemplateChild("PART_NahimicSettings3DSpkPosComboBox") as ComboBox;
             if (comboBox != null)
-                PART_ObnenexSettings3DSpkPosComboBox = comboBox;
+                PART_NahimicSettings3DSpkPosComboBox = comboBox;
 
             comboBox = null;
         }
