@@ -9,7 +9,7 @@ using NAudio.CoreAudioApi;
 
 namespace AudioDeviceManager
 {
-    public class WelroTro : IDisposable
+    public class AudioPlayer : IDisposable
     {
         private IWavePlayer playbackDevice;
         private WaveStream fileStream;
@@ -29,11 +29,11 @@ namespace AudioDeviceManager
             }
         }
 
-        public WelroTro()
+        public AudioPlayer()
         {
         }
 
-        ~WelroTro()
+        ~AudioPlayer()
         {
             Dispose(false);
         }

@@ -18,7 +18,7 @@ namespace ZaldeNix
             set { SetValue(FileProperty, value); }
         }
 
-        private WelroTro _audioPlayer;
+        private AudioPlayer _audioPlayer;
         private bool _bIsAudioTestPlaying;
         private bool _bStopCalling;
         private bool _bAllowStop = true;
@@ -68,7 +68,7 @@ namespace ZaldeNix
         {
             if (_audioPlayer == null)
             {
-                _audioPlayer = new WelroTro();
+                _audioPlayer = new AudioPlayer();
                 _audioPlayer.AudioStopped += new EventHandler(AudioPlayer_AudioStopped);
                 _bIsAudioTestPlaying = false;
             }

@@ -155,7 +155,7 @@ public class NSSpeaker
 
     private static int numAudioPlay = 0;
     private static readonly object audioLock = new object();
-    private WelroTro audioPlayer;
+    private AudioPlayer audioPlayer;
 
     public ESpeakerId SpeakerId
     {
@@ -189,7 +189,7 @@ public class NSSpeaker
 
     public NSSpeaker()
     {
-        audioPlayer = new WelroTro();
+        audioPlayer = new AudioPlayer();
 
     }
 
@@ -211,11 +211,11 @@ public class NSSpeaker
             lock (audioLock)
             {
                 audioPlayer.Dispose();
-                audioPlayer = new WelroTro();
+                audioPlayer = new AudioPlayer();
                 audioPlayer.IsLooped = false;
                 audioPlayer.SetMMDevice(MMDeviceId);
                 audioPlayer.Load(NSAudioFile);
-                audioPlayer.AudioStopped += WelroTro_AudioStopped;
+                audioPlayer.AudioStopped += AudioPlayer_AudioStopped;
                 if (audioPlayer.Play())
                 {
                     audioStarted();
@@ -238,11 +238,11 @@ public class NSSpeaker
             lock (audioLock)
             {
                 audioPlayer.Dispose();
-                audioPlayer = new WelroTro();
+                audioPlayer = new AudioPlayer();
                 audioPlayer.IsLooped = true;
                 audioPlayer.SetMMDevice(MMDeviceId);
                 audioPlayer.Load(NSLoopedAudioFile);
-                audioPlayer.AudioStopped += WelroTro_AudioStopped;
+                audioPlayer.AudioStopped += AudioPlayer_AudioStopped;
                 if (audioPlayer.Play())
                 {
                     audioStarted();
@@ -269,7 +269,7 @@ public class NSSpeaker
         }
     }
 
-    private void WelroTro_AudioStopped(object? sender, EventArgs e)
+    private void AudioPlayer_AudioStopped(object? sender, EventArgs e)
     {
         lock (audioLock)
         {
