@@ -92,7 +92,7 @@ namespace ZaldeNix
                 if (this.SettingsHandler.NSSetting == null)  return false;
                 ENahimicSettingType type = default(ENahimicSettingType);
                 this.SettingsHandler.NSSetting.GetType(ref type);
-                if (type != ENahimicSettingType.NTYPE_BOOL) return false;
+                if (type != ENahimicSettingType.NahimicSettingTypeBool) return false;
                 return true;
             }
         }

@@ -56,20 +56,7 @@ namespace NahimicSettingsControlLib
         NahimicSettingTypeFloat,
         NahimicSettingTypeString,
         NahimicSettingTypeBinary,
-        NahimicSettingTypeFloatArray,
-
-        NS_TYPE_BOOL = NahimicSettingTypeBool,
-        NS_TYPE_LONG = NahimicSettingTypeLong,
-        NS_TYPE_FLOAT = NahimicSettingTypeFloat,
-        EBoolean = NahimicSettingTypeBool,
-        EFloat = NahimicSettingTypeFloat,
-        NTYPE_BOOL = NahimicSettingTypeBool,
-        NTYPE_LONG = NahimicSettingTypeLong,
-        NTYPE_FLOAT = NahimicSettingTypeFloat,
-        Ns_Boolean = NahimicSettingTypeBool,
-        Ns_Int = NahimicSettingTypeLong,
-        Ns_Float = NahimicSettingTypeFloat,
-        Ns_String = NahimicSettingTypeString
+        NahimicSettingTypeFloatArray
     }
 
     public enum ENahimicSettingSource

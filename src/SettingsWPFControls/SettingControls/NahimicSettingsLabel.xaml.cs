@@ -47,7 +47,7 @@ namespace ZaldeNix
             this.SettingsHandler.NSSetting.GetType(ref type);
             switch (type)
             {
-                case ENahimicSettingType.NTYPE_FLOAT:
+                case ENahimicSettingType.NahimicSettingTypeFloat:
                 {
                     float fMin, fMax, fStep;
                     this.SettingsHandler.NSSetting.GetFloatTraits(out fStep, out fMin, out fMax);
@@ -60,7 +60,7 @@ namespace ZaldeNix
                     }
                     break;
                 }
-                case ENahimicSettingType.NTYPE_LONG:
+                case ENahimicSettingType.NahimicSettingTypeLong:
                 {
                     int lMin, lMax, lStep;
                     this.SettingsHandler.NSSetting.GetLongTraits(out lStep, out lMin, out lMax);
@@ -73,7 +73,7 @@ namespace ZaldeNix
                     }
                     break;
                 }
-                case ENahimicSettingType.NTYPE_BOOL:
+                case ENahimicSettingType.NahimicSettingTypeBool:
                 {
                     break;
                 }
@@ -88,7 +88,7 @@ namespace ZaldeNix
             this.SettingsHandler.NSSetting.GetType(ref type);
             switch (type)
             {
-                case ENahimicSettingType.NTYPE_FLOAT:
+                case ENahimicSettingType.NahimicSettingTypeFloat:
                 {
                     float fSetting = 0;
                     this.SettingsHandler.NSSetting.GetFloatSetting(out fSetting);
@@ -97,14 +97,14 @@ namespace ZaldeNix
                     PART_Label.Content = value;
                     break;
                 }
-                case ENahimicSettingType.NTYPE_LONG:
+                case ENahimicSettingType.NahimicSettingTypeLong:
                 {
                     int lSetting = 0;
                     this.SettingsHandler.NSSetting.GetLongSetting(out lSetting);
                     PART_Label.Content = lSetting;
                     break;
                 }
-                case ENahimicSettingType.NTYPE_BOOL:
+                case ENahimicSettingType.NahimicSettingTypeBool:
                 {
                     bool bSetting = false;
                     this.SettingsHandler.NSSetting.GetBoolSetting(out bSetting);

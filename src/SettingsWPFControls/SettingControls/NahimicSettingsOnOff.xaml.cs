@@ -121,7 +121,7 @@ namespace ZaldeNix
                 // If it isn't a on/off setting, discard it
                 ENahimicSettingType settingType = default(ENahimicSettingType);
                 this.SettingsHandler.NSSetting.GetType(ref settingType);
-                if (settingType != ENahimicSettingType.NTYPE_BOOL)
+                if (settingType != ENahimicSettingType.NahimicSettingTypeBool)
                     return false;
                 return true;
             }

@@ -49,7 +49,7 @@ namespace ZaldeNix
                 setting.GetType(ref type);
                 switch (type)
                 {
-                    case ENahimicSettingType.NS_TYPE_BOOL:
+                    case ENahimicSettingType.NahimicSettingTypeBool:
                         if (_canBeReset)
                             setting.Reset();
                         else
@@ -59,7 +59,7 @@ namespace ZaldeNix
                             setting.SetBoolSetting(defaultBool);
                         }
                         break;
-                    case ENahimicSettingType.NS_TYPE_FLOAT:
+                    case ENahimicSettingType.NahimicSettingTypeFloat:
                         if (_canBeReset)
                             setting.Reset();
                         else
@@ -71,7 +71,7 @@ namespace ZaldeNix
                             setting.SetFloatSetting(defaultFloat);
                         }
                         break;
-                    case ENahimicSettingType.NS_TYPE_LONG:
+                    case ENahimicSettingType.NahimicSettingTypeLong:
                         if (_canBeReset)
                             setting.Reset();
                         else

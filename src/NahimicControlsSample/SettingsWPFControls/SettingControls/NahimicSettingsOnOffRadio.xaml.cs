@@ -167,7 +167,7 @@ namespace ZaldeNix
                 if (this.SettingsHandler.NSSetting == null) return false;
                 ENahimicSettingType type = default(ENahimicSettingType);
                 this.SettingsHandler.NSSetting.GetType(ref type);
-                if (type != ENahimicSettingType.EBoolean) return false;
+                if (type != ENahimicSettingType.NahimicSettingTypeBool) return false;
                 return true;
             }
         }

@@ -148,7 +148,7 @@ namespace ZaldeNix
                 if (this.SettingsHandler.NSSetting == null) return false;
                 ENahimicSettingType type = default(ENahimicSettingType);
                 this.SettingsHandler.NSSetting.GetType(ref type);
-                if (type != ENahimicSettingType.EFloat) return false;
+                if (type != ENahimicSettingType.NahimicSettingTypeFloat) return false;
                 return true;
             }
         }

@@ -91,10 +91,10 @@ namespace ZaldeNix
 
             switch (eType)
             {
-                case ENahimicSettingType.Ns_Boolean:
+                case ENahimicSettingType.NahimicSettingTypeBool:
                     break;
 
-                case ENahimicSettingType.Ns_Int:
+                case ENahimicSettingType.NahimicSettingTypeLong:
                     {
                         int lDefaultValue;
                         int lMinValue;
@@ -119,7 +119,7 @@ namespace ZaldeNix
                     }
                     break;
 
-                case ENahimicSettingType.Ns_Float:
+                case ENahimicSettingType.NahimicSettingTypeFloat:
                     {
                         float fDefaultValue;
                         float fMinValue;
@@ -145,7 +145,7 @@ namespace ZaldeNix
                     }
                     break;
 
-                case ENahimicSettingType.Ns_String:
+                case ENahimicSettingType.NahimicSettingTypeString:
                     break;
             }
         }
@@ -176,7 +176,7 @@ namespace ZaldeNix
                 switch (type)
                 {
                     // bool
-                    case ENahimicSettingType.Ns_Boolean:
+                    case ENahimicSettingType.NahimicSettingTypeBool:
                         {
                             bool bool_val;
                             SettingsHandler.NSSetting.GetBoolSetting(out bool_val);
@@ -192,7 +192,7 @@ namespace ZaldeNix
                         break;
 
                     // float
-                    case ENahimicSettingType.Ns_Float:
+                    case ENahimicSettingType.NahimicSettingTypeFloat:
                         {
                             float fVal;
                             SettingsHandler.NSSetting.GetFloatSetting(out fVal);
@@ -212,7 +212,7 @@ namespace ZaldeNix
                         break;
 
                     // int
-                    case ENahimicSettingType.Ns_Int:
+                    case ENahimicSettingType.NahimicSettingTypeLong:
                         {
                             int lVal;
                             SettingsHandler.NSSetting.GetLongSetting(out lVal);
@@ -230,7 +230,7 @@ namespace ZaldeNix
                         break;
 
                     // string
-                    case ENahimicSettingType.Ns_String:
+                    case ENahimicSettingType.NahimicSettingTypeString:
                         {
                             string str;
                             SettingsHandler.NSSetting.GetStringSetting(out str);
@@ -332,10 +332,10 @@ namespace ZaldeNix
 
                 switch (type)
                 {
-                    case ENahimicSettingType.Ns_Boolean:
-                    case ENahimicSettingType.Ns_Float:
-                    case ENahimicSettingType.Ns_Int:
-                    case ENahimicSettingType.Ns_String:
+                    case ENahimicSettingType.NahimicSettingTypeBool:
+                    case ENahimicSettingType.NahimicSettingTypeFloat:
+                    case ENahimicSettingType.NahimicSettingTypeLong:
+                    case ENahimicSettingType.NahimicSettingTypeString:
                         break;
 
                     default:
@@ -356,7 +356,7 @@ namespace ZaldeNix
             switch (type)
             {
                 // bool
-                case ENahimicSettingType.Ns_Boolean:
+                case ENahimicSettingType.NahimicSettingTypeBool:
                     {
                         bool bool_val;
                         SettingsHandler.NSSetting.GetBoolSetting(out bool_val);
@@ -372,7 +372,7 @@ namespace ZaldeNix
                     break;
 
                 // float
-                case ENahimicSettingType.Ns_Float:
+                case ENahimicSettingType.NahimicSettingTypeFloat:
                     {
                         float float_val = 0.0f;
                         SettingsHandler.NSSetting.GetFloatSetting(out float_val);
@@ -388,7 +388,7 @@ namespace ZaldeNix
                     break;
 
                 // int
-                case ENahimicSettingType.Ns_Int:
+                case ENahimicSettingType.NahimicSettingTypeLong:
                     {
                         int int_val;
                         SettingsHandler.NSSetting.GetLongSetting(out int_val);
@@ -404,7 +404,7 @@ namespace ZaldeNix
                     break;
 
                 // string
-                case ENahimicSettingType.Ns_String:
+                case ENahimicSettingType.NahimicSettingTypeString:
                     {
                         string string_val;
                         SettingsHandler.NSSetting.GetStringSetting(out string_val);
@@ -431,7 +431,7 @@ namespace ZaldeNix
             switch (type)
             {
                 // bool
-                case ENahimicSettingType.Ns_Boolean:
+                case ENahimicSettingType.NahimicSettingTypeBool:
                     {
                         bool boolVal;
                         SettingsHandler.NSSetting.GetBoolSetting(out boolVal);
@@ -462,7 +462,7 @@ namespace ZaldeNix
                     break;
 
                 // float
-                case ENahimicSettingType.Ns_Float:
+                case ENahimicSettingType.NahimicSettingTypeFloat:
                     {
                         float fVal;
                         SettingsHandler.NSSetting.GetFloatSetting(out fVal);
@@ -496,7 +496,7 @@ namespace ZaldeNix
                     break;
 
                 // int
-                case ENahimicSettingType.Ns_Int:
+                case ENahimicSettingType.NahimicSettingTypeLong:
                     {
                         int lVal;
                         SettingsHandler.NSSetting.GetLongSetting(out lVal);
@@ -530,7 +530,7 @@ namespace ZaldeNix
                     break;
 
                 // string
-                case ENahimicSettingType.Ns_String:
+                case ENahimicSettingType.NahimicSettingTypeString:
                     {
                         string strVal;
                         SettingsHandler.NSSetting.GetStringSetting(out strVal);
@@ -577,7 +577,7 @@ namespace ZaldeNix
             switch (type)
             {
                 // bool
-                case ENahimicSettingType.Ns_Boolean:
+                case ENahimicSettingType.NahimicSettingTypeBool:
                     {
                         bool boolVal;
                         SettingsHandler.NSSetting.GetBoolSetting(out boolVal);
@@ -593,7 +593,7 @@ namespace ZaldeNix
                     break;
 
                 // float
-                case ENahimicSettingType.Ns_Float:
+                case ENahimicSettingType.NahimicSettingTypeFloat:
                     {
                         float fVal;
                         SettingsHandler.NSSetting.GetFloatSetting(out fVal);
@@ -611,7 +611,7 @@ namespace ZaldeNix
                     break;
 
                 // int
-                case ENahimicSettingType.Ns_Int:
+                case ENahimicSettingType.NahimicSettingTypeLong:
                     {
                         int lVal;
                         SettingsHandler.NSSetting.GetLongSetting(out lVal);
@@ -629,7 +629,7 @@ namespace ZaldeNix
                     break;
 
                 // string
-                case ENahimicSettingType.Ns_String:
+                case ENahimicSettingType.NahimicSettingTypeString:
                     {
                         var strDefault = ""; // not supported by the interface
                         string strVal;
@@ -657,7 +657,7 @@ namespace ZaldeNix
             switch (type)
             {
 
-                case ENahimicSettingType.Ns_Boolean:
+                case ENahimicSettingType.NahimicSettingTypeBool:
                     {
                         bool boolVal;
                         SettingsHandler.NSSetting.GetBoolSetting(out boolVal);
@@ -683,7 +683,7 @@ namespace ZaldeNix
                     break;
 
                 // float
-                case ENahimicSettingType.Ns_Float:
+                case ENahimicSettingType.NahimicSettingTypeFloat:
                     {
                         float fVal;
                         SettingsHandler.NSSetting.GetFloatSetting(out fVal);
@@ -712,7 +712,7 @@ namespace ZaldeNix
                     break;
 
                 // int
-                case ENahimicSettingType.Ns_Int:
+                case ENahimicSettingType.NahimicSettingTypeLong:
                     {
                         int intVal;
                         SettingsHandler.NSSetting.GetLongSetting(out intVal);
@@ -741,7 +741,7 @@ namespace ZaldeNix
                     break;
 
                 // string
-                case ENahimicSettingType.Ns_String:
+                case ENahimicSettingType.NahimicSettingTypeString:
                     {
                         string strDefault = "";
                         string strVal;
