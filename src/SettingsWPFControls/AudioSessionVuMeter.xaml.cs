@@ -60,14 +60,14 @@ namespace ZaldeNix
         {
             get
             {
-                return (bool)GetValue(IsLimitedPropProperty);
+                return (bool)GetValue(IsLimitedProperty);
             }
             protected set
             {
                 SetValue(IsLimitedPropertyKey, value);
             }
         }
-        public static readonly DependencyProperty IsLimitedPropProperty = IsLimitedPropertyKey.DependencyProperty;
+        public static readonly DependencyProperty IsLimitedProperty = IsLimitedPropertyKey.DependencyProperty;
 
         #region Handlers
 

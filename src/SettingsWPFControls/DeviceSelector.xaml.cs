@@ -19,7 +19,7 @@ namespace ZaldeNix
         private List<NSDevice> _devices = null;
         private NSDevice _currentNSDevice = null;
 
-        public static readonly DependencyProperty FormfactorProperty =
+        public static readonly DependencyProperty FormFactorProperty =
             DependencyProperty.Register("FormFactor", typeof(NahimicSettingsControlExpertLib.ENahimicFormFactorOverride), typeof(DeviceSelector), new PropertyMetadata(NahimicSettingsControlExpertLib.ENahimicFormFactorOverride.eFormFactorOverride_Unknown, DeviceSelector.OnFormFactorChanged));
 
         private static void OnFormFactorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -31,8 +31,8 @@ namespace ZaldeNix
 
         public NahimicSettingsControlExpertLib.ENahimicFormFactorOverride FormFactor
         {
-            get { return (NahimicSettingsControlExpertLib.ENahimicFormFactorOverride)GetValue(FormfactorProperty); }
-            set { SetValue(FormfactorProperty, value); }
+            get { return (NahimicSettingsControlExpertLib.ENahimicFormFactorOverride)GetValue(FormFactorProperty); }
+            set { SetValue(FormFactorProperty, value); }
         }
 
         public static readonly DependencyProperty NSDeviceIdProperty =

@@ -45,15 +45,15 @@ namespace ZaldeNix.Tests
         [Fact]
         public void DefaultsGiveEachSpeakerItsAngleSettingAndMask()
         {
-            Assert.Equal(-Math.PI / 2, ESpeakersDeflautValues.GetDefaultRadAngle(ESpeakerId.k_SideRight71), 12);
-            Assert.Equal(ENahimicSetting.NS_SETTING_SPEAKERPOSSR, ESpeakersDeflautValues.GetENahimicSetting(ESpeakerId.k_SideRight71));
-            Assert.Equal(EAudioMask.k_7POINT1, ESpeakersDeflautValues.GetEAudioMask(ESpeakerId.k_SideRight71));
-            Assert.Equal(ENahimicSetting.NS_SETTING_SPEAKERPOSRL, ESpeakersDeflautValues.GetENahimicSetting(ESpeakerId.k_RearLeft40));
-            Assert.Equal(EAudioMask.k_QUADRI, ESpeakersDeflautValues.GetEAudioMask(ESpeakerId.k_RearLeft40));
+            Assert.Equal(-Math.PI / 2, ESpeakersDefaultValues.GetDefaultRadAngle(ESpeakerId.k_SideRight71), 12);
+            Assert.Equal(ENahimicSetting.NS_SETTING_SPEAKERPOSSR, ESpeakersDefaultValues.GetENahimicSetting(ESpeakerId.k_SideRight71));
+            Assert.Equal(EAudioMask.k_7POINT1, ESpeakersDefaultValues.GetEAudioMask(ESpeakerId.k_SideRight71));
+            Assert.Equal(ENahimicSetting.NS_SETTING_SPEAKERPOSRL, ESpeakersDefaultValues.GetENahimicSetting(ESpeakerId.k_RearLeft40));
+            Assert.Equal(EAudioMask.k_QUADRI, ESpeakersDefaultValues.GetEAudioMask(ESpeakerId.k_RearLeft40));
 
-            Assert.Throws<Exception>(() => ESpeakersDeflautValues.GetDefaultRadAngle((ESpeakerId)99));
-            Assert.Throws<Exception>(() => ESpeakersDeflautValues.GetENahimicSetting((ESpeakerId)99));
-            Assert.Throws<Exception>(() => ESpeakersDeflautValues.GetEAudioMask((ESpeakerId)99));
+            Assert.Throws<Exception>(() => ESpeakersDefaultValues.GetDefaultRadAngle((ESpeakerId)99));
+            Assert.Throws<Exception>(() => ESpeakersDefaultValues.GetENahimicSetting((ESpeakerId)99));
+            Assert.Throws<Exception>(() => ESpeakersDefaultValues.GetEAudioMask((ESpeakerId)99));
         }
 
         [Fact]

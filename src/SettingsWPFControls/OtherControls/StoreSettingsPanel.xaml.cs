@@ -231,8 +231,8 @@ namespace ZaldeNix
         {
             INSStore store = null;
             INSSetting setting = null;
-            ENahimicSetting type = default(ENahimicSetting);
-            ENahimicSettingType typeofsettings = default(ENahimicSettingType);
+            ENahimicSetting eSetting = default(ENahimicSetting);
+            ENahimicSettingType settingType = default(ENahimicSettingType);
             ENahimicSettingClass settingclass = default(ENahimicSettingClass);
             ENahimicSettingDevice device = default(ENahimicSettingDevice);
 
@@ -256,8 +256,8 @@ namespace ZaldeNix
                         {
                             Boolean b = false;
                             store.GetSetting(i, ref setting);
-                            setting.GetSetting(ref type);
-                            setting.GetType(ref typeofsettings);
+                            setting.GetSetting(ref eSetting);
+                            setting.GetType(ref settingType);
                             setting.GetState(ref b);
                             setting.GetClass(ref settingclass);
                             setting.GetDevice(ref device);
@@ -268,7 +268,7 @@ namespace ZaldeNix
                                 {
                                     if (NSTarget == ENahimicSettingDevice.NahimicDeviceNone || device == NSTarget)
                                     {
-                                        switch (typeofsettings)
+                                        switch (settingType)
                                         {
                                             case ENahimicSettingType.NahimicSettingTypeBool:
                                             case ENahimicSettingType.NahimicSettingTypeString:
@@ -276,10 +276,10 @@ namespace ZaldeNix
                                             case ENahimicSettingType.NahimicSettingTypeFloat:
                                             case ENahimicSettingType.NahimicSettingTypeFloatArray:
 
-                                                TextBlock containterTitle = new TextBlock();
-                                                containterTitle.Text = type.ToString();
-                                                containterTitle.Width = Double.NaN;
-                                                containterTitle.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                                                TextBlock containerTitle = new TextBlock();
+                                                containerTitle.Text = eSetting.ToString();
+                                                containerTitle.Width = Double.NaN;
+                                                containerTitle.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
 
                                                 Grid container = new Grid();
                                                 ColumnDefinition column1 = new ColumnDefinition();
@@ -288,17 +288,17 @@ namespace ZaldeNix
                                                 container.ColumnDefinitions.Add(column1);
                                                 container.ColumnDefinitions.Add(column2);
 
-                                                container.Children.Add(containterTitle);
-                                                Grid.SetColumn(containterTitle, 0);
+                                                container.Children.Add(containerTitle);
+                                                Grid.SetColumn(containerTitle, 0);
 
-                                                switch (typeofsettings)
+                                                switch (settingType)
                                                 {
                                                     case (ENahimicSettingType.NahimicSettingTypeBool):
                                                         Boolean boolValue = false;
                                                         setting.GetBoolSetting(out boolValue);
 
                                                         NahimicSettingsOnOff nsonoff = new NahimicSettingsOnOff(true);
-                                                        SetSettingtoUserControl(nsonoff, type);
+                                                        SetSettingToUserControl(nsonoff, eSetting);
                                                         nsonoff.Width = Double.NaN;
                                                         nsonoff.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                                                         container.Children.Add(nsonoff);
@@ -307,7 +307,7 @@ namespace ZaldeNix
 
                                                     case (ENahimicSettingType.NahimicSettingTypeString):
                                                         NahimicSettingsTextBox nsstring = new NahimicSettingsTextBox(true);
-                                                        SetSettingtoUserControl(nsstring, type);
+                                                        SetSettingToUserControl(nsstring, eSetting);
                                                         nsstring.Width = Double.NaN;
                                                         nsstring.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                                                         container.Children.Add(nsstring);
@@ -317,7 +317,7 @@ namespace ZaldeNix
 
                                                     case (ENahimicSettingType.NahimicSettingTypeFloat):
                                                         NahimicSettingsTextBox nsfloat = new NahimicSettingsTextBox(true);
-                                                        SetSettingtoUserControl(nsfloat, type);
+                                                        SetSettingToUserControl(nsfloat, eSetting);
                                                         nsfloat.Width = Double.NaN;
                                                         nsfloat.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                                                         container.Children.Add(nsfloat);                                                      
@@ -326,7 +326,7 @@ namespace ZaldeNix
 
                                                     case (ENahimicSettingType.NahimicSettingTypeBinary):
                                                         NahimicSettingsTextBox nsbinary = new NahimicSettingsTextBox(true);
-                                                        SetSettingtoUserControl(nsbinary, type);
+                                                        SetSettingToUserControl(nsbinary, eSetting);
                                                         nsbinary.Width = Double.NaN;
                                                         nsbinary.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                                                         container.Children.Add(nsbinary);
@@ -335,7 +335,7 @@ namespace ZaldeNix
                                                         break;
                                                     case (ENahimicSettingType.NahimicSettingTypeFloatArray):
                                                         FloatArrayControl floatArrayControl = new FloatArrayControl();
-                                                        SetSettingtoUserControl(floatArrayControl, type);
+                                                        SetSettingToUserControl(floatArrayControl, eSetting);
                                                         floatArrayControl.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                                                         container.Children.Add(floatArrayControl);
                                                         Grid.SetColumn(floatArrayControl, 1);
@@ -395,7 +395,7 @@ namespace ZaldeNix
             return store;
         }
 
-        private void SetSettingtoUserControl(SettingsUserControl nsUserControl, ENahimicSetting eSetting)
+        private void SetSettingToUserControl(SettingsUserControl nsUserControl, ENahimicSetting eSetting)
         {
             switch (_ENSettingSource)
             {

@@ -64,8 +64,8 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
 
     private void UserControl_Loaded(object sender, RoutedEventArgs e)
     {
-        _ = NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out INSApplication? appliction);
-        Application = appliction;
+        _ = NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out INSApplication? application);
+        Application = application;
         INSNotificationClient client = this;
         _ = NahimicSettingsControl.s_NahimicSettings.RegisterNotificationClient(ref client);
 

@@ -188,7 +188,7 @@ namespace ZaldeNix
             PART_RadioButton.IsEnabled = false;
         }
         /// <summary>
-        ///  Toggles the RedioButton to match the current profile of the parent application
+        ///  Toggles the RadioButton to match the current profile of the parent application
         /// </summary>
         private void UpdateRadioButton()
         {

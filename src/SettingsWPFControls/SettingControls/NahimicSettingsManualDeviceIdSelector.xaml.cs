@@ -9,7 +9,7 @@ namespace ZaldeNix
     [TemplatePart(Name = "PART_NSManualDeviceIdSelector", Type = typeof(ComboBox))]
     public partial class NahimicSettingsManualDeviceIdSelector : SettingsUserControl
     {
-        private NahimicSettignsManualDeviceIdsList _ManualDeviceIdsList = new NahimicSettignsManualDeviceIdsList();
+        private NahimicSettingsManualDeviceIdsList _ManualDeviceIdsList = new NahimicSettingsManualDeviceIdsList();
 
         public NahimicSettingsManualDeviceIdSelector()
         {

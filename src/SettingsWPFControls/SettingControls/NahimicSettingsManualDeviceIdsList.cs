@@ -20,9 +20,9 @@ namespace ZaldeNix
         }
     }
 
-    public class NahimicSettignsManualDeviceIdsList : List<ManualDeviceId> 
+    public class NahimicSettingsManualDeviceIdsList : List<ManualDeviceId> 
     {
-        public NahimicSettignsManualDeviceIdsList()
+        public NahimicSettingsManualDeviceIdsList()
         {
             ManualDeviceId item = new ManualDeviceId(new Guid("{00000000-0000-0000-0000-000000000000}"), "HeadPhones");
             this.Add(item);

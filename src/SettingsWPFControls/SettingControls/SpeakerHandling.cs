@@ -8,7 +8,7 @@ using System.Windows.Threading;
 
 namespace ZaldeNix;
 
-public static class ESpeakersDeflautValues
+public static class ESpeakersDefaultValues
 {
     public static double FrontLeft20Angle = 30.0;
     public static double FrontRight20Angle = -30.0;
@@ -162,9 +162,9 @@ public class NSSpeaker
         get => speakerId;
         set
         {
-            nsAudioChannelSetting = ESpeakersDeflautValues.GetENahimicSetting(value);
-            defRadAngle = ESpeakersDeflautValues.GetDefaultRadAngle(value);
-            audioMask = ESpeakersDeflautValues.GetEAudioMask(value);
+            nsAudioChannelSetting = ESpeakersDefaultValues.GetENahimicSetting(value);
+            defRadAngle = ESpeakersDefaultValues.GetDefaultRadAngle(value);
+            audioMask = ESpeakersDefaultValues.GetEAudioMask(value);
             speakerId = value;
         }
     }

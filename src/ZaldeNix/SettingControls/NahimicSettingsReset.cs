@@ -30,14 +30,14 @@ namespace ZaldeNix
 
         private bool CanBeReset()
         {
-            bool canBeset = true;
-            bool smallCanBeSet = false;
+            bool canBeReset = true;
+            bool settingCanBeReset = false;
             foreach (INSSetting setting in this.SettingsHandler.NSSettingList)
             {
-                setting.CanBeReset(ref smallCanBeSet);
-                canBeset &= smallCanBeSet;
+                setting.CanBeReset(ref settingCanBeReset);
+                canBeReset &= settingCanBeReset;
             }
-            return (canBeset);
+            return (canBeReset);
         }
 
         private void PART_Button_Click(object sender, RoutedEventArgs e)
