@@ -169,19 +169,19 @@ namespace ZaldeNix
                 nSProfile.GetName(out profileName);
                 bool canbeDeleted = false;
                 nSProfile.CanBeDeleted(out canbeDeleted);
-                NSProfile nSProfile1 = new NSProfile(nSProfile);
+                NSProfile profile = new NSProfile(nSProfile);
 
                 if (_bShowCustomOption & canbeDeleted)
                 {
                     if (!customExists && customProfileName == profileName)
                     {
-                        defaultProfile = nSProfile1;
+                        defaultProfile = profile;
                         customExists = true;
                     }
                 }
                 else
                 {
-                    Profiles.Add(nSProfile1);
+                    Profiles.Add(profile);
                 }
             }
             if (_bShowCustomOption)

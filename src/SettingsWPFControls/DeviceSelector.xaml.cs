@@ -92,7 +92,6 @@ namespace ZaldeNix
             {
                 this.PART_NSDeviceComboBox = comboBox;
             }
-            comboBox = null;
         }
 
         private void UpdateDeviceList()
@@ -106,10 +105,10 @@ namespace ZaldeNix
                 _devices.Clear();
             }
             _devices = new List<NSDevice>();
-            ((INSControlExpert)NahimicSettingsControlExpert.s_NahimicSettings).GetDeviceCount(out nCount);
+            NahimicSettingsControlExpert.s_NahimicSettings.GetDeviceCount(out nCount);
             for (nIndex = 0; nIndex < nCount; nIndex++)
             {
-                ((INSControlExpert)NahimicSettingsControlExpert.s_NahimicSettings).GetDevice(nIndex, ref nSDevice);
+                NahimicSettingsControlExpert.s_NahimicSettings.GetDevice(nIndex, ref nSDevice);
                 if (this.FormFactor == NahimicSettingsControlExpertLib.ENahimicFormFactorOverride.eFormFactorOverride_Unknown)
                 {
                     this._devices.Add(new NSDevice(nSDevice));
@@ -123,12 +122,12 @@ namespace ZaldeNix
                     }
                 }
             }
-            PART_NSDeviceComboBox.ItemsSource = (IEnumerable<NSDevice>)this._devices;
-            foreach (NSDevice nSDevice2 in this._devices)
+            PART_NSDeviceComboBox.ItemsSource = this._devices;
+            foreach (NSDevice device in this._devices)
             {
-                if (nSDevice2.Equals(this._currentNSDevice))
+                if (device.Equals(this._currentNSDevice))
                 {
-                    PART_NSDeviceComboBox.SelectedItem = nSDevice2;
+                    PART_NSDeviceComboBox.SelectedItem = device;
                 }
             }
             if (PART_NSDeviceComboBox.SelectedItem == null)

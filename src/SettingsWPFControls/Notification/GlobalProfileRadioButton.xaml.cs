@@ -127,7 +127,6 @@ namespace ZaldeNix
             {
                 this.PART_RadioButton = radioButton;
             }
-            radioButton = null;
         }
 
         private void SetProfile(string profileName)
@@ -136,11 +135,11 @@ namespace ZaldeNix
             {
                 int nCount = 0;
                 int nIndex;
-                ((INSControl)NahimicSettingsControl.s_NahimicSettings).GetProfileCount(ref nCount);
+                NahimicSettingsControl.s_NahimicSettings.GetProfileCount(ref nCount);
                 for (nIndex = 0; nIndex < nCount; nIndex++)
                 {
                     INSProfile nSProfile = null;
-                    ((INSControl)NahimicSettingsControl.s_NahimicSettings).GetProfile(nIndex, ref nSProfile);
+                    NahimicSettingsControl.s_NahimicSettings.GetProfile(nIndex, ref nSProfile);
                     string name = null;
                     nSProfile.GetName(out name);
                     if (name == profileName)
@@ -164,7 +163,7 @@ namespace ZaldeNix
             if (this._profile != null)
             {
                 INSProfile nSProfileCurrentProfile = null;
-                ((INSControl)NahimicSettingsControl.s_NahimicSettings).GetGlobalProfile(out nSProfileCurrentProfile);
+                NahimicSettingsControl.s_NahimicSettings.GetGlobalProfile(out nSProfileCurrentProfile);
                 nSProfileCurrentProfile.GetId(ref eId);
                 CurrentProfileId = eId;
                 if (this._profile.ID == eId)
@@ -180,7 +179,7 @@ namespace ZaldeNix
         {
             if (_profile != null)
             {
-                ((INSControl)NahimicSettingsControl.s_NahimicSettings).SetGlobalProfile(_profile.INSProfile);
+                NahimicSettingsControl.s_NahimicSettings.SetGlobalProfile(_profile.INSProfile);
                 Application.SetProfile(_profile.INSProfile);
             }
         }

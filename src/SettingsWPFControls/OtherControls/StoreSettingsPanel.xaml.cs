@@ -29,8 +29,6 @@ namespace ZaldeNix
 
         private static object CoerceSettingSource(DependencyObject d, Object value)
         {
-            StoreSettingsPanel storeSettingsPanel = ((StoreSettingsPanel)d);
-
             return value;
         }
 
@@ -388,7 +386,7 @@ namespace ZaldeNix
                     {
                         _NSDevice.OpenStore(out storeexpert);
                     }
-                    store = (INSStore)storeexpert;
+                    store = storeexpert;
                     break;
             }
 

@@ -119,17 +119,14 @@ public partial class ProfileListBox : UserControl, INSNotificationClient
 
     private static void OnApplicationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        ProfileListBox control = (ProfileListBox)d;
     }
 
     private static void OnProfileNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        ProfileListBox control = (ProfileListBox)d;
     }
 
     private void PART_ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        ListBox list = (ListBox)sender;
         IList profileCollection = e.AddedItems;
 
         for (int i = 0; i < profileCollection.Count; i++)

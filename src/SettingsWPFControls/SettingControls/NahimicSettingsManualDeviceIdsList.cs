@@ -24,7 +24,7 @@ namespace ZaldeNix
     {
         public NahimicSettingsManualDeviceIdsList()
         {
-            ManualDeviceId item = new ManualDeviceId(new Guid("{00000000-0000-0000-0000-000000000000}"), "HeadPhones");
+            ManualDeviceId item = new ManualDeviceId(Guid.Empty, "HeadPhones");
             this.Add(item);
 
             item = new ManualDeviceId(new Guid("{00000000-0000-0000-0000-000000000001}"), "Generic Speakers");

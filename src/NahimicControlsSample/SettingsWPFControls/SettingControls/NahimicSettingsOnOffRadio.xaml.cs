@@ -21,7 +21,7 @@ namespace ZaldeNix
         public event EventHandler OnStateChanged;
 
 
-        public new event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
 
 
          public static readonly DependencyProperty StateProperty =
@@ -88,16 +88,16 @@ namespace ZaldeNix
                 bool Predicate;
                 SettingsHandler.NSSetting.GetBoolSetting(out Predicate);
 
-                bool btmp;
+                bool isChecked;
                 if (IsOffButton)
-                    btmp = !Predicate;
+                    isChecked = !Predicate;
                 else
-                    btmp = Predicate;
+                    isChecked = Predicate;
 
 
                 PART_NSRadio.GroupName = GroupName;
 
-                PART_NSRadio.IsChecked = new System.Nullable<bool>(btmp);
+                PART_NSRadio.IsChecked = isChecked;
                 State = Predicate;
 
                 PART_NSRadio.Checked += NSRadioButton_Checked;
@@ -176,22 +176,20 @@ namespace ZaldeNix
         {
             if (this.SettingsHandler.IsMuted) return;
 
-            INSSetting settingTmp;
             foreach (INSSetting setting in this.SettingsHandler.NSSettingList)
             {
-                settingTmp = setting;
                 bool predicate;
-                settingTmp.GetBoolSetting(out predicate);
-                bool btmp;
+                setting.GetBoolSetting(out predicate);
+                bool isChecked;
                 if (IsOffButton)
-                    btmp = !PART_NSRadio.IsChecked.Value;
+                    isChecked = !PART_NSRadio.IsChecked.Value;
                 else
-                    btmp = PART_NSRadio.IsChecked.Value;
+                    isChecked = PART_NSRadio.IsChecked.Value;
 
-                if (predicate != btmp)
+                if (predicate != isChecked)
                 {
-                    settingTmp.SetBoolSetting(btmp);
-                    State = btmp;
+                    setting.SetBoolSetting(isChecked);
+                    State = isChecked;
                 }
             }
         }
@@ -208,9 +206,9 @@ namespace ZaldeNix
                 this.SettingsHandler.IsMuted = true;
 
                 if (IsOffButton)
-                    PART_NSRadio.IsChecked = new System.Nullable<bool>(!stateValue);
+                    PART_NSRadio.IsChecked = !stateValue;
                 else
-                    PART_NSRadio.IsChecked = new System.Nullable<bool>(stateValue);
+                    PART_NSRadio.IsChecked = stateValue;
                 State = stateValue;
 
                 this.SettingsHandler.IsMuted = false;

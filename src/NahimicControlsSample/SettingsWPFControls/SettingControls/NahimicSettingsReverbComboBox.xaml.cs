@@ -145,7 +145,7 @@ namespace ZaldeNix
                 {
                     if (lRev.Id == nReverbId)
                     {
-                        PART_NSReverbComboBox.SelectedItem = (object)lRev;
+                        PART_NSReverbComboBox.SelectedItem = lRev;
                     }
                 }
             }

@@ -159,7 +159,7 @@ namespace ZaldeNix
         //
         static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-        ((NahimicSettingsSlider)(d as NahimicSettingsSlider)).PART_Slider.SetCurrentValue(RangeBase.ValueProperty, e.NewValue);            
+        ((NahimicSettingsSlider)d).PART_Slider.SetCurrentValue(RangeBase.ValueProperty, e.NewValue);            
         }
 
         
@@ -310,8 +310,8 @@ namespace ZaldeNix
             this.SettingsHandler.NSSetting.GetFloatSetting(out fCurrentValue);
 
             var settingValue = (double)fCurrentValue;
-            var settingMin = (double)SettingMinimum.Value;
-            var settingMax = (double)SettingMaximum.Value;
+            var settingMin = SettingMinimum.Value;
+            var settingMax = SettingMaximum.Value;
             if (IsLogarithmic && settingValue != 0)
             {
                 settingValue = Math.Log10(settingValue);

@@ -30,7 +30,7 @@ namespace ZaldeNix
                 {
                     if (m_bRegistered)
                     {
-                        NahimicSettingsControlExpert.s_NahimicSettings.UnregisterExpertNotificationClient(this as INSExpertNotificationClient);
+                        NahimicSettingsControlExpert.s_NahimicSettings.UnregisterExpertNotificationClient(this);
                         m_bRegistered = false;
                     }
                     m_Observers = null;
@@ -45,7 +45,7 @@ namespace ZaldeNix
             {
                 if (!m_bRegistered)
                 {
-                    NahimicSettingsControlExpert.s_NahimicSettings.RegisterExpertNotificationClient(this as INSExpertNotificationClient);
+                    NahimicSettingsControlExpert.s_NahimicSettings.RegisterExpertNotificationClient(this);
                     m_bRegistered = true;
                 }
                 this.m_Observers.Add(observer);
@@ -60,7 +60,7 @@ namespace ZaldeNix
 
                 if (m_bRegistered && (m_Observers.Count == 0))
                 {
-                    NahimicSettingsControlExpert.s_NahimicSettings.UnregisterExpertNotificationClient(this as INSExpertNotificationClient);
+                    NahimicSettingsControlExpert.s_NahimicSettings.UnregisterExpertNotificationClient(this);
                     m_bRegistered = false;
                 }
             }

@@ -372,13 +372,11 @@ namespace ZaldeNix
         {
             base.OnApplyTemplate();
             IsTemplateApplied = true;
-            Canvas PART_NS3DCanvas_TC = this.GetTemplateChild("PART_NS3DCanvas") as Canvas;
-            if (PART_NS3DCanvas_TC != null)
+            Canvas canvas = this.GetTemplateChild("PART_NS3DCanvas") as Canvas;
+            if (canvas != null)
             {
-                PART_NS3DCanvas = PART_NS3DCanvas_TC;
+                PART_NS3DCanvas = canvas;
             }
-
-            PART_NS3DCanvas_TC = null;
 
             NahimicSettingsSpeakerButton speakerButton = this.GetTemplateChild("PART_NSSpeakerFL71") as NahimicSettingsSpeakerButton;
             if (speakerButton != null)
@@ -487,9 +485,6 @@ namespace ZaldeNix
             {
                 PART_NSSpeakerFR20 = speakerButton;
             }
-
-            speakerButton = null;
-
         }
     }
 }

@@ -225,11 +225,11 @@ namespace ZaldeNix
                 if (eSetting == speaker.NSAudioChannelSetting)
                 {
                     float angleInDegree = 0;
-                    ENahimicSetting eSetting2 = new ENahimicSetting();
+                    ENahimicSetting eAudioSetting = new ENahimicSetting();
                     foreach (INSSetting setting in SettingsHandler.NSSettingList)
                     {
-                        setting.GetSetting(ref eSetting2);
-                        if (eSetting2 == eSetting)
+                        setting.GetSetting(ref eAudioSetting);
+                        if (eAudioSetting == eSetting)
                             setting.GetFloatSetting(out angleInDegree);
                     }
 
@@ -497,8 +497,6 @@ namespace ZaldeNix
             if (canvas != null)
                 PART_NS3DCanvas = canvas;
 
-            canvas = null;
-
             NahimicSettingsSpeakerButton button = this.GetTemplateChild("PART_NSSpeakerFL71") as NahimicSettingsSpeakerButton;
             if (button != null)
                 PART_NSSpeakerFL71 = button;
@@ -526,8 +524,6 @@ namespace ZaldeNix
             button = this.GetTemplateChild("PART_NSSpeakerSR71") as NahimicSettingsSpeakerButton;
             if (button != null)
                 PART_NSSpeakerSR71 = button;
-
-            button = null;
         }
     }
 }

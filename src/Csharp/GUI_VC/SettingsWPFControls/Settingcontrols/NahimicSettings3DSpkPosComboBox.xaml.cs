@@ -145,8 +145,6 @@ namespace ZaldeNix
             ComboBox comboBox = this.GetTemplateChild("PART_NahimicSettings3DSpkPosComboBox") as ComboBox;
             if (comboBox != null)
                 PART_NahimicSettings3DSpkPosComboBox = comboBox;
-
-            comboBox = null;
         }
     }
 
