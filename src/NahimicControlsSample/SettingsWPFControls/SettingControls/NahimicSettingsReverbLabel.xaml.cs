@@ -43,8 +43,7 @@ namespace ZaldeNix
         {
             int nReverbId = 0;
             this.SettingsHandler.NSSetting.GetLongSetting(out nReverbId);
-            Reverb tmp = new Reverb(nReverbId);
-            PART_Label.Content = tmp.Name;
+            PART_Label.Content = new Reverb(nReverbId).Name;
         }
 
         public override void Notify(ENahimicSetting eSetting)
